@@ -1,0 +1,138 @@
+using Android.Content;
+using Android.Database;
+using Android.Views;
+using Android.Widget;
+using TalreVio.Control;
+using System;
+using System.Collections.Generic;
+using Android.OS;
+
+namespace TalreVio.Control
+{
+    class iComboBox : Spinner, iControl
+    {
+        List<Dictionary<string, string>> dt;
+
+        private FieldSettings _fs;
+
+        private List<string> ls;
+
+        private string _Value;
+
+        private bool _change;
+        public string Value
+        {
+            get { return _Value; }
+            set
+            {
+                if (dt != null)
+                {
+                    for (int i = 0; i < dt.Count; i++)
+                    {
+                        if (dt[i][_fs.ValueField] == value)
+                        {
+                            this.SetSelection(i);
+                            return;
+                        }
+                    }
+                }
+            }
+        }
+        public FieldSettings Field
+        {
+            get
+            {
+                return _fs;
+            }
+        }
+
+        Handler handler = new Handler();
+
+
+        public iComboBox(Context context, FieldSettings fs)
+            : base(context)
+        {
+            _fs = fs;
+
+            if (!string.IsNullOrWhiteSpace(fs.SqlScript) || (Field.Datas!=null))
+            {
+                BindDatas(fs.Parent.Data);
+            }
+
+            this.ItemSelected += new EventHandler<AdapterView.ItemSelectedEventArgs>(iSpinner_ItemSelected);
+        }
+
+
+        void iSpinner_ItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
+        {
+            _Value = dt[e.Position][_fs.ValueField];
+            if (_change)
+            {
+                _fs.ChangeByDatas(); 
+            }
+        }
+
+        private void BindDatas(Dictionary<string, string> cd)
+        {
+            Common.ThreadPool(() =>
+            {
+                if (Field.Datas != null)
+                {
+                    dt = Field.Datas;
+                } else if (OffLine.Check)
+                {
+                    dt = OffLine.GetLocalDatas(Field.Parent.ProID + Field.PageID + Field.Field);
+                }
+                else
+                {
+                    dt = DBHelper.GetDataList(ProgramSettings.FormatFieldSign(_fs.SqlScript, cd));
+                }
+                ls = new List<string>();
+                if (dt.Count > 0)
+                {
+                    Dictionary<string, string> d = new Dictionary<string, string>();
+                    d.Add(_fs.ValueField, string.Empty);
+                    d.Add(_fs.DisplayField, string.Empty);
+                    dt.Insert(0, d);
+                    foreach (Dictionary<string, string> r in dt)
+                    {
+                        ls.Add((r[_fs.DisplayField]).ToString());
+                    }
+                }
+
+                handler.Post(() => { this.Adapter = new ArrayAdapter(this.Context, Android.Resource.Layout.SimpleSpinnerItem, ls); }); ;
+            }, null);
+        }
+
+        public void BindDatas(List<Dictionary<string, string>> datas) {
+            dt = datas;
+            ls = new List<string>();
+            if (dt.Count > 0)
+            {
+                Dictionary<string, string> d = new Dictionary<string, string>();
+                d.Add(_fs.ValueField, string.Empty);
+                d.Add(_fs.DisplayField, string.Empty);
+                dt.Insert(0, d);
+                foreach (Dictionary<string, string> r in dt)
+                {
+                    ls.Add((r[_fs.DisplayField]).ToString());
+                }
+            }
+            this.Adapter = new ArrayAdapter(this.Context, Android.Resource.Layout.SimpleSpinnerItem, ls);
+        }
+
+        #region iControl 成员
+
+        public void ChangeBy()
+        {
+            BindDatas(Common.CurrentPro.GetFormDatas()); 
+        }
+
+        public void SetChangeBy(bool enable = true)
+        {
+            _change = true;
+        }
+
+        #endregion
+    }
+}
