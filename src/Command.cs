@@ -233,7 +233,7 @@ namespace TalreVio
             {
                 if (fs.Parent.LoadDataing) return;
                 if (fs.PageID == "Body") return;
-                if (fs.Parent.State == ProgramState.Browse)
+                if (fs.Parent.State == DataState.Browse)
                 {
                     fs.Parent.SaveDatas(Common.CurrentActivity, () =>
                     {

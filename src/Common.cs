@@ -544,4 +544,475 @@ namespace TalreVio
 		}
 
 	}
+
+	/// <summary>
+	/// 共用: the current screen, program and user, threads, network, pictures and the cipher.
+	/// </summary>
+	public static class Common
+	{
+		#region 目前狀態
+		public static Activity CurrentActivity { get; set; }
+		public static ProgramSettings CurrentPro { get; set; }
+		/// <summary>
+		/// The signed-in user; null until UserDatas.Load or the company choice sets it.
+		/// </summary>
+		public static UserDatas UD { get; set; }
+		/// <summary>
+		/// Programs kept by ProID while a program opened from them is shown (Command "openprogram").
+		/// </summary>
+		public static Dictionary<string, ProgramSettings> Pros { get; } = new Dictionary<string, ProgramSettings>();
+		/// <summary>
+		/// Hand-over to the next screen: the control (iCamera, iFileUpload) or field (PayCode) that opened it.
+		/// </summary>
+		public static object Temp { get; set; }
+		public static EventRegistry Events { get; } = new EventRegistry();
+		#endregion
+
+		#region 畫面
+		/// <summary>
+		/// Registers a screen: CurrentActivity, the title (Activity.Title and the top bar's "title" view)
+		/// when given, the top bar's "back" button, and the screen stack MenuGrid.Activitys (finished
+		/// screens are dropped).
+		/// </summary>
+		public static void Init(Activity activity, string title = null)
+		{
+			CurrentActivity = activity;
+			if (!string.IsNullOrEmpty(title))
+			{
+				activity.Title = title;
+				var tvTitle = activity.FindViewById(Resource.Id.title) as TextView;
+				if (tvTitle != null)
+				{
+					tvTitle.Text = title;
+				}
+			}
+			var back = activity.FindViewById(Resource.Id.back);
+			if (back != null)
+			{
+				back.Click += (s, e) => { activity.Finish(); };
+			}
+			MenuGrid.Activitys.RemoveAll(a => a.IsFinishing);
+			if (!MenuGrid.Activitys.Contains(activity))
+			{
+				MenuGrid.Activitys.Add(activity);
+			}
+		}
+
+		/// <summary>
+		/// Opens a program the way the menu does (MenuGrid.OpenProgram). parameters are menu-row values
+		/// (ClickUrl, ListIcon) that the routing reads beside MenuID.
+		/// </summary>
+		public static void OpenProgram(Activity activity, string proid, Dictionary<string, string> parameters = null)
+		{
+			var menu = activity as MenuGrid ?? MenuGrid.Activitys.OfType<MenuGrid>().FirstOrDefault(m => !m.IsFinishing);
+			if (menu == null)
+			{
+				Console.WriteLine("OpenProgram " + proid + ": the menu is not open");
+				return;
+			}
+			var d = parameters == null ? new Dictionary<string, string>() : new Dictionary<string, string>(parameters);
+			d["MenuID"] = proid;
+			menu.OpenProgram(d);
+		}
+
+		public static int Dip2px(Context context, int dp)
+		{
+			return (int)(dp * context.Resources.DisplayMetrics.Density + 0.5f);
+		}
+		#endregion
+
+		#region 執行緒
+		/// <summary>
+		/// Runs work on a new, started Java thread. An exception is logged and onError runs on that thread.
+		/// </summary>
+		public static Java.Lang.Thread Thread(Action work, Action onError = null)
+		{
+			var thread = new Java.Lang.Thread(() =>
+			{
+				try
+				{
+					work();
+				}
+				catch (Exception ex)
+				{
+					Console.WriteLine(ex.ToString());
+					if (onError != null)
+					{
+						onError();
+					}
+				}
+			});
+			thread.Start();
+			return thread;
+		}
+
+		/// <summary>
+		/// Screen work on a new thread: on an exception the progress dialog is closed and the error is
+		/// shown, both through the screen's handler.
+		/// </summary>
+		public static Java.Lang.Thread Thread(Activity activity, Handler handler, Action work)
+		{
+			var thread = new Java.Lang.Thread(() =>
+			{
+				try
+				{
+					work();
+				}
+				catch (Exception ex)
+				{
+					handler.Post(() =>
+					{
+						MessageBox.CloseProgress();
+						MessageBox.ShowError(activity, ex);
+						MessageBox.Toast(activity, ex.Message, ToastLength.Long);
+					});
+				}
+			});
+			thread.Start();
+			return thread;
+		}
+
+		/// <summary>
+		/// Background work whose thread the caller does not keep; a Java thread too, so that the device
+		/// sees when the app is idle.
+		/// </summary>
+		public static void ThreadPool(Action work, Action onError = null)
+		{
+			Thread(work, onError);
+		}
+		#endregion
+
+		#region 網路與權限
+		/// <summary>
+		/// Whether the device has a connected network now.
+		/// </summary>
+		public static bool IsOnline
+		{
+			get { return CheckNetwork(CurrentActivity, false); }
+		}
+
+		/// <summary>
+		/// Reads the connectivity; when offline and showMessage, says so in a toast.
+		/// </summary>
+		public static bool CheckNetwork(Context context, bool showMessage)
+		{
+			var c = context ?? Application.Context;
+			if (c == null)
+			{
+				return false;
+			}
+			var cm = c.GetSystemService(Context.ConnectivityService) as Android.Net.ConnectivityManager;
+			var info = cm == null ? null : cm.ActiveNetworkInfo;
+			bool online = info != null && info.IsConnected;
+			if (!online && showMessage)
+			{
+				MessageBox.Toast(c, Resource.String.λnetworkNotAvailable, ToastLength.Long);
+			}
+			return online;
+		}
+
+		/// <summary>
+		/// True when the permission is granted; otherwise asks for it (when there is an activity) and
+		/// returns false.
+		/// </summary>
+		public static bool CheckPermission(Activity activity, string permission)
+		{
+			if (Build.VERSION.SdkInt < BuildVersionCodes.M)
+			{
+				return true;
+			}
+			Context c = activity ?? Application.Context;
+			if (Android.Support.V4.Content.ContextCompat.CheckSelfPermission(c, permission) == Android.Content.PM.Permission.Granted)
+			{
+				return true;
+			}
+			if (activity != null)
+			{
+				Android.Support.V4.App.ActivityCompat.RequestPermissions(activity, new[] { permission }, 1);
+			}
+			return false;
+		}
+
+		static readonly string[] StoragePermissions = { "android.permission.READ_EXTERNAL_STORAGE", "android.permission.WRITE_EXTERNAL_STORAGE" };
+
+		/// <summary>
+		/// True when storage may be read and written; otherwise asks for the missing permissions.
+		/// </summary>
+		public static bool VerifyStoragePermissions(Activity activity)
+		{
+			if (Build.VERSION.SdkInt < BuildVersionCodes.M)
+			{
+				return true;
+			}
+			var missing = StoragePermissions.Where(p => Android.Support.V4.Content.ContextCompat.CheckSelfPermission(activity, p) != Android.Content.PM.Permission.Granted).ToArray();
+			if (missing.Length == 0)
+			{
+				return true;
+			}
+			Android.Support.V4.App.ActivityCompat.RequestPermissions(activity, missing, 2);
+			return false;
+		}
+		#endregion
+
+		#region 圖片
+		/// <summary>
+		/// The bitmap scaled to exactly w x h.
+		/// </summary>
+		public static Bitmap ZoomImage(Bitmap bitmap, int w, int h)
+		{
+			return Bitmap.CreateScaledBitmap(bitmap, w, h, true);
+		}
+
+		/// <summary>
+		/// The picture file scaled to fit inside w x h (see ScaleBitmap(Bitmap, int, int)).
+		/// </summary>
+		public static Bitmap ScaleBitmap(string path, int w, int h)
+		{
+			return ScaleBitmap(ReadBitmapAutoSize(path, Math.Max(w, h), Math.Max(w, h)), w, h);
+		}
+
+		/// <summary>
+		/// The bitmap scaled to fit inside w x h, keeping its proportions; the box turns with the picture
+		/// (a portrait photo in 1280X720 becomes at most 720 x 1280). Never enlarged.
+		/// </summary>
+		public static Bitmap ScaleBitmap(Bitmap bitmap, int w, int h)
+		{
+			if (bitmap == null)
+			{
+				return null;
+			}
+			if ((bitmap.Height > bitmap.Width) != (h > w))
+			{
+				var t = w; w = h; h = t;
+			}
+			float scale = Math.Min((float)w / bitmap.Width, (float)h / bitmap.Height);
+			if (scale >= 1)
+			{
+				return bitmap;
+			}
+			return Bitmap.CreateScaledBitmap(bitmap, Math.Max(1, (int)(bitmap.Width * scale)), Math.Max(1, (int)(bitmap.Height * scale)), true);
+		}
+
+		/// <summary>
+		/// Decodes the picture file halved as often as it stays at least maxW x maxH, to save memory.
+		/// </summary>
+		public static Bitmap ReadBitmapAutoSize(string path, int maxW, int maxH)
+		{
+			var bounds = new BitmapFactory.Options { InJustDecodeBounds = true };
+			BitmapFactory.DecodeFile(path, bounds);
+			int sample = 1;
+			while (bounds.OutWidth / (sample * 2) >= maxW && bounds.OutHeight / (sample * 2) >= maxH)
+			{
+				sample *= 2;
+			}
+			return BitmapFactory.DecodeFile(path, new BitmapFactory.Options { InSampleSize = sample });
+		}
+
+		/// <summary>
+		/// Downloads and decodes a picture; null when it fails.
+		/// </summary>
+		public static Bitmap GetImageBitmapFromUrl(string url)
+		{
+			try
+			{
+				using (var client = new System.Net.Http.HttpClient())
+				{
+					var bytes = client.GetByteArrayAsync(url).Result;
+					return bytes.Length == 0 ? null : BitmapFactory.DecodeByteArray(bytes, 0, bytes.Length);
+				}
+			}
+			catch (Exception ex)
+			{
+				Console.WriteLine(ex.ToString());
+				return null;
+			}
+		}
+		#endregion
+
+		#region 加解密
+		/// <summary>
+		/// AES-256-CBC, PKCS7; the key is the SHA-256 of the key text; Base64 of a random IV and the cipher bytes.
+		/// </summary>
+		public static string Encrypt(string text, string key)
+		{
+			if (text == null)
+			{
+				return null;
+			}
+			using (var aes = System.Security.Cryptography.Aes.Create())
+			{
+				aes.Key = System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(key ?? string.Empty));
+				aes.GenerateIV();
+				var cipher = aes.EncryptCbc(System.Text.Encoding.UTF8.GetBytes(text), aes.IV, System.Security.Cryptography.PaddingMode.PKCS7);
+				var data = new byte[aes.IV.Length + cipher.Length];
+				aes.IV.CopyTo(data, 0);
+				cipher.CopyTo(data, aes.IV.Length);
+				return Convert.ToBase64String(data);
+			}
+		}
+
+		/// <summary>
+		/// Reverses Encrypt; throws when the text was not encrypted with this key.
+		/// </summary>
+		public static string Decrypt(string text, string key)
+		{
+			if (string.IsNullOrEmpty(text))
+			{
+				return text;
+			}
+			var data = Convert.FromBase64String(text);
+			using (var aes = System.Security.Cryptography.Aes.Create())
+			{
+				aes.Key = System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(key ?? string.Empty));
+				var plain = aes.DecryptCbc(data.AsSpan(16), data.AsSpan(0, 16), System.Security.Cryptography.PaddingMode.PKCS7);
+				return System.Text.Encoding.UTF8.GetString(plain);
+			}
+		}
+
+		/// <summary>
+		/// The user's token for page addresses (ud=, Cipher=): user, company and time, encrypted with the
+		/// key of HttpRequest; URL-encoded when urlEncode.
+		/// </summary>
+		public static string Token(bool urlEncode)
+		{
+			var datas = new Dictionary<string, string>
+			{
+				{ "NO_USER", UD == null ? null : UD.NO_USER },
+				{ "NO_COMP", UD == null ? null : UD.NO_COMP },
+				{ "Time", DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") },
+			};
+			var token = Encrypt(JsonConvert.SerializeObject(datas), "<encryption-key>");
+			return urlEncode ? System.Web.HttpUtility.UrlEncode(token) : token;
+		}
+		#endregion
+
+		#region 其他
+		/// <summary>
+		/// Reports an error to the server (HttpRequest.WriteError); never throws.
+		/// </summary>
+		public static void WriteError(string msg)
+		{
+			try
+			{
+				HttpRequest.WriteError(msg);
+			}
+			catch (Exception ex)
+			{
+				Console.WriteLine(ex.ToString());
+			}
+		}
+
+		/// <summary>
+		/// Device facts sent with Login2 and Log ("other"), as JSON.
+		/// </summary>
+		public static string SimInfo(Context context)
+		{
+			var info = new Dictionary<string, string>();
+			info["Manufacturer"] = Build.Manufacturer;
+			info["Sdk"] = ((int)Build.VERSION.SdkInt).ToString();
+			info["DeviceId"] = Helper.GetDeviceId();
+			info["Mac"] = Helper.GetMacAddress();
+			try
+			{
+				info["Version"] = context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionName;
+			}
+			catch (Exception ex)
+			{
+				Console.WriteLine(ex.ToString());
+			}
+			return JsonConvert.SerializeObject(info);
+		}
+
+		/// <summary>
+		/// Asks the server whether a newer version is out: SP_AppCommonDatas 'IntervalCheck' gets the
+		/// package name and version, and a reply row of type 2 with a url is the package to install; it is
+		/// downloaded and opened. Offline, no row or no url: nothing happens.
+		/// </summary>
+		public static void AutoUpdate(Activity activity)
+		{
+			if (!IsOnline || OffLine.Check)
+			{
+				return;
+			}
+			var handler = new Handler();
+			ThreadPool(() =>
+			{
+				var dic = DBCommon.IntervalCheck(activity);
+				if (dic == null || !dic.ContainsKey("type") || dic["type"] != "2" || !dic.ContainsKey("url") || string.IsNullOrWhiteSpace(dic["url"]))
+				{
+					return;
+				}
+				handler.Post(() =>
+				{
+					DownLoad.DownFile(activity, dic["url"], path =>
+					{
+						var intent = FileUploadActivity.OpenFile(activity, path);
+						if (intent != null)
+						{
+							activity.StartActivity(intent);
+						}
+					});
+				});
+			});
+		}
+		#endregion
+	}
+
+	/// <summary>
+	/// Common.Events: actions kept by EventType and run by Execute (the edit screens' pause and resume).
+	/// </summary>
+	public class EventRegistry
+	{
+		private readonly Dictionary<EventType, List<Action>> _Events = new Dictionary<EventType, List<Action>>();
+
+		public void Add(EventType type, Action action)
+		{
+			lock (_Events)
+			{
+				if (!_Events.ContainsKey(type))
+				{
+					_Events.Add(type, new List<Action>());
+				}
+				_Events[type].Add(action);
+			}
+		}
+
+		public void Remove(EventType type, Action action)
+		{
+			lock (_Events)
+			{
+				if (_Events.ContainsKey(type))
+				{
+					_Events[type].Remove(action);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Runs the actions of the type in the order added; an action may remove itself.
+		/// </summary>
+		public void Execute(EventType type)
+		{
+			Action[] actions;
+			lock (_Events)
+			{
+				if (!_Events.ContainsKey(type))
+				{
+					return;
+				}
+				actions = _Events[type].ToArray();
+			}
+			foreach (var action in actions)
+			{
+				try
+				{
+					action();
+				}
+				catch (Exception ex)
+				{
+					Console.WriteLine(ex.ToString());
+				}
+			}
+		}
+	}
 }

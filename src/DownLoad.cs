@@ -10,6 +10,7 @@ using System.IO;
 using System.Net;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
+using Path = System.IO.Path;
 
 namespace TalreVio
 {
@@ -98,7 +99,7 @@ namespace TalreVio
             try
             {
                 ServicePointManager.CheckCertificateRevocationList = false;
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls;
                 ServicePointManager.ServerCertificateValidationCallback += (sender, cert, chain, sslPolicyErrors) =>
                 {
                     return sslPolicyErrors == SslPolicyErrors.None;

@@ -13,6 +13,7 @@ using Android.Provider;
 using Android.Webkit;
 using System.Collections.Generic;
 using Android.Content.PM;
+using LayoutParams = Android.Views.ViewGroup.LayoutParams;
 
 namespace TalreVio
 {

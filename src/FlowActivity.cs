@@ -5,7 +5,6 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;
-using Android.Utilities;
 using Android.Util;
 using Android.Views;
 using Android.Widget;

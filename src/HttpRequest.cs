@@ -13,7 +13,7 @@ namespace TalreVio
 {
     public class HttpRequest
     {
-        static string HttpRequestUrl = "https://www.app-server.example/login/Handler/Mobile2.ashx";
+        static string HttpRequestUrl = System.Environment.GetEnvironmentVariable("TALREVIO_SERVER") ?? "https://www.app-server.example/login/Handler/Mobile2.ashx";
         public static bool IsHtml = false;
         public static bool IsShowHomepage = false;
         public static string Default_COMP = "NC";
@@ -77,7 +77,7 @@ namespace TalreVio
             try
             {
                 ServicePointManager.CheckCertificateRevocationList = false;
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 ServicePointManager.ServerCertificateValidationCallback = ServicePointManager.ServerCertificateValidationCallback + new System.Net.Security.RemoteCertificateValidationCallback((senderj, cert, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None);
 
                 HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
@@ -160,7 +160,7 @@ namespace TalreVio
         public static string Request(string url, byte[] byteArray)
         {
             ServicePointManager.CheckCertificateRevocationList = false;
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             ServicePointManager.ServerCertificateValidationCallback = ServicePointManager.ServerCertificateValidationCallback + new System.Net.Security.RemoteCertificateValidationCallback((senderj, cert, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None);
 
             HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
@@ -353,7 +353,7 @@ namespace TalreVio
                 stream.Close();
 
                 ServicePointManager.CheckCertificateRevocationList = false;
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 ServicePointManager.ServerCertificateValidationCallback = ServicePointManager.ServerCertificateValidationCallback + new System.Net.Security.RemoteCertificateValidationCallback((senderj, cert, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None);
                 HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(HttpRequestUrl);
                 request.Method = "POST";
@@ -441,7 +441,7 @@ namespace TalreVio
                 stream.Close();
 
                 ServicePointManager.CheckCertificateRevocationList = false;
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 ServicePointManager.ServerCertificateValidationCallback = ServicePointManager.ServerCertificateValidationCallback + new System.Net.Security.RemoteCertificateValidationCallback((senderj, cert, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None);
                 HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(HttpRequestUrl);
                 request.Method = "POST";
@@ -490,7 +490,7 @@ namespace TalreVio
             byte[] byteArray = System.Text.Encoding.UTF8.GetBytes("json=" + json); //轉化
 
             ServicePointManager.CheckCertificateRevocationList = false;
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             ServicePointManager.ServerCertificateValidationCallback = ServicePointManager.ServerCertificateValidationCallback + new System.Net.Security.RemoteCertificateValidationCallback((senderj, cert, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None);
 
             HttpWebRequest request = WebRequest.Create(HttpRequestUrl) as HttpWebRequest;
@@ -620,7 +620,7 @@ namespace TalreVio
                 {
 
                     ServicePointManager.CheckCertificateRevocationList = false;
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                     ServicePointManager.ServerCertificateValidationCallback = ServicePointManager.ServerCertificateValidationCallback + new System.Net.Security.RemoteCertificateValidationCallback((senderj, cert, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None);
 
                     HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(HttpRequestUrl);

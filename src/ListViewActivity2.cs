@@ -3,7 +3,6 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;
-using Android.Utilities;
 using Android.Views;
 using Android.Widget;
 using TalreVio.Control;

@@ -61,7 +61,7 @@ namespace TalreVio
 					{
                         iv0.LayoutParameters = new RelativeLayout.LayoutParams(150, 150);
 						iv0.SetImageURI(Android.Net.Uri.Parse(p));
-					}, FileSqlTable: FileSqlTable.UploadFile);
+					}, table: FileSqlTable.UploadFile);
 				}
 				rl.AddView(iv0);
 

@@ -13,8 +13,7 @@ using Android.Graphics;
 using Android.Content.PM;
 using Android.Support.V4.View;
 using Android.Support.V4.App;
-using TalreVio.Code.App;
-using TalreVio.Adapters;
+using Path = System.IO.Path;
 
 namespace TalreVio
 {
@@ -343,7 +342,7 @@ namespace TalreVio
         /// 開啟程式
         /// </summary>
         /// <param name="d">程式資料</param>
-        private void OpenProgram(Dictionary<string, string> d)
+        internal void OpenProgram(Dictionary<string, string> d)
         {
             if (d.ContainsKey("ClickUrl") && !string.IsNullOrWhiteSpace(d["ClickUrl"]))
             {

@@ -447,7 +447,7 @@ WHERE f.ProID='{0}' ORDER BY f.SortNo", QuoteSqlValue(ProID), Settings.Language)
 			if (ProType == ProType.MasterDetail && PageID == "Head") { // 清除明細
                 DeleteDetailDatas(BodyTableName, Fields["Body"], jsonDatas);
             }
-            Lists[PageID].OnAfterDelete();
+            Lists[PageID].OnAfterDelete(jsonDatas);
             (context as Activity).Finish();
 			if (PageID != "Head") PageID = "Head";
 		}

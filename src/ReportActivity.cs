@@ -12,13 +12,10 @@ using System.Threading;
 using System.Net.Http;
 using Newtonsoft.Json;
 using System.Linq;
-using TalreVio.Model;
 using TalreVio.Control;
 using Android.Support.V4.Widget;
-using TalreVio.ChartSpace;
 using System.Data;
 using Android.Content.Res;
-using TalreVio.Fragments;
 using Android.Webkit;
 using Android.Graphics;
 

@@ -10,7 +10,6 @@ using Android.Webkit;
 using Android.Widget;
 using Newtonsoft.Json;
 using TalreVio.Code;
-using Android.Utilities;
 
 namespace TalreVio
 {

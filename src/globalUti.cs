@@ -293,7 +293,7 @@ namespace TalreVio
             {
                 string _PERMISSION = Manifest.Permission.ReadPhoneState;
                 Android.App.Activity activity = Common.CurrentActivity;                
-                if (activity != null && Build.VERSION.SdkInt >= BuildVersionCodes.M && ContextCompat.CheckSelfPermission(activity, _PERMISSION) != Permission.Granted)
+                if (activity != null && Build.VERSION.SdkInt >= BuildVersionCodes.M && ContextCompat.CheckSelfPermission(activity, _PERMISSION) != Android.Content.PM.Permission.Granted)
                 {
                     if (!ActivityCompat.ShouldShowRequestPermissionRationale(activity, _PERMISSION))
                         ActivityCompat.RequestPermissions(activity, new[] { _PERMISSION }, 100);
@@ -309,6 +309,14 @@ namespace TalreVio
             }
             catch (System.Exception er) { System.Console.WriteLine(er.ToString()); }
             return deviceID;
+        }
+
+        /// <summary>
+        /// script.FormatFieldSign(values): the @@field#x@@ tokens of ProgramSettings.FormatFieldSign.
+        /// </summary>
+        public static string FormatFieldSign(this string signString, Dictionary<string, string> values = null)
+        {
+            return ProgramSettings.FormatFieldSign(signString, values);
         }
 
     }

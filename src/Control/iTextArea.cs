@@ -54,7 +54,7 @@ namespace TalreVio.Control
             this.AfterTextChanged += iTextBox_AfterTextChanged;
         }
         
-        void iTextBox_AfterTextChanged(object sender, AfterTextChangedEventArgs e)
+        void iTextBox_AfterTextChanged(object sender, Android.Text.AfterTextChangedEventArgs e)
         {
             _change = true;
         }

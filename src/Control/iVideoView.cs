@@ -103,7 +103,7 @@ namespace TalreVio.Control
                 {
                     Stop();
                     var videoView2 = new Control.iVideoView(Context) { IsLandscape = true };
-                    var fsv = new Control.FullScreenView(videoView2) { IsShowTopbar = false };
+                    var fsv = new FullScreenView(videoView2) { IsShowTopbar = false };
                     videoView2.ClickAction = () =>
                     {
                         MessageBox.Confirm(Context, string.Empty, Context.GetString(Resource.String.ExitFullScreenView), (s2, e2) =>
