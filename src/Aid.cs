@@ -56,7 +56,7 @@ namespace TalreVio
 		public static void ChangePassword(Context c)
 		{
 
-			var dialog = new Control.iDialog(c, Resource.Style.MyDialog);
+			var dialog = new Control.iDialog(c, Resource.Layout.MyDialog);
 			var layout = dialog.FindViewById<LinearLayout>(Resource.Id.iDialog_l1);
 			EditText cur = new EditText(c), np = new EditText(c), rp = new EditText(c);
 			cur.InputType = np.InputType = rp.InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextVariationPassword;

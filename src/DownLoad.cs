@@ -42,7 +42,7 @@ namespace TalreVio
             this._url = url;
             this._act = act;
             this.handler = new Handler(HandleMessage);
-            _id = new iDialog(c, Resource.Style.ListenDialogTheme);
+            _id = new iDialog(c, Resource.Layout.ListenDialogTheme);
             _id.SetCancelable(false);
             _id.FindViewById<LinearLayout>(Resource.Id.ll_buttons).Visibility = ViewStates.Gone;
             var ll = _id.FindViewById<LinearLayout>(Resource.Id.ll_item_content);

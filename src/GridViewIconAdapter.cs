@@ -164,6 +164,7 @@ namespace TalreVio
                     {
                         Corners.Add(new Corner() { 
                             ProID = dic["MenuID"], 
+                            Data = dic,
                             Sql = countSql, 
                             Position = position,
                             Layout = rl
@@ -193,7 +194,7 @@ namespace TalreVio
                             string retCount=sql1.Trim().ToLower().StartsWith("http") ? HttpRequest.Request(sql1) : DBHelper.ExecuteScalar(sql1, item.ProID);
                             int count = 0;
                             int.TryParse(retCount, out count);
-                            dt[item.Position]["Count"] = count.ToString();                            
+                            item.Data["Count"] = count.ToString();                            
                             handler.Post(() =>
                             {
                                 CreateTxtCount(item.Position, item.Layout, count);
@@ -209,6 +210,8 @@ namespace TalreVio
         {
             public string Sql;
             public string ProID;
+            // The tile's row, which keeps its count even when tiles are put in front of it meanwhile.
+            public Dictionary<string, string> Data;
             public int Position;
             public RelativeLayout Layout;
         }
@@ -251,7 +254,7 @@ namespace TalreVio
                 var dt1 = dt[Position.Value];
                 if (!dt1.ContainsKey("CountSql") || string.IsNullOrWhiteSpace(dt1["CountSql"]))
                 {
-                    if(dt1.ContainsKey("Count") && !string.IsNullOrWhiteSpace(dt1["Count"]))
+                    if(dt1.ContainsKey("Count") && !string.IsNullOrWhiteSpace(dt1["Count"]) && dt1["Count"] != "0")
                     {
                         tv.Visibility = ViewStates.Visible;
                         tv.Text = dt1["Count"];

@@ -105,8 +105,8 @@ namespace TalreVio
                     if (commonMenu != string.Empty)
                     {
                         // Common-menu tiles are inserted in query order at the front, pushing the
-                        // root menu right. This runs concurrently with BuildMenu, so _mainDatas
-                        // may still be null here.
+                        // root menu right, once BuildMenu (on its own thread) has built the menu.
+                        for (int i = 0; _gridAdapter1 == null && i < 300; i++) { System.Threading.Thread.Sleep(100); }
                         int pos = 0;
                         foreach (var d in DBHelper.GetDataList(string.Format("SELECT ProID,ProName,ProType,Icon FROM dbo.Mobile_ProgramSettings WHERE ProID IN ('{0}')", string.Join("','", SqlText(commonMenu).Split('|')))))
                         {
@@ -122,21 +122,24 @@ namespace TalreVio
                         handler.Post(() => { _gridAdapter1.NotifyDataSetChanged(); });
                     }
                     _ADList = DBHelper.GetDataList("EXEC SP_ShowAD '{0}'", SqlText(Common.UD.NO_COMP));
-                    // When banners exist, the logo is never loaded; images are shown only after
-                    // every download has called back, so one failed download means no banner at
-                    // all.
+                    // When banners exist, the logo is never loaded; images are shown after every
+                    // download has called back, each in its banner's place, a failed one left out.
                     if (_ADList != null && _ADList.Count != 0)
                     {
-                        var images = new List<Bitmap>();
-                        foreach (var d in _ADList)
+                        var images = new Bitmap[_ADList.Count];
+                        int done = 0;
+                        for (int i = 0; i < images.Length; i++)
                         {
-                            FileManage.Download(d["GN_FILE1"], (p) =>
+                            var n = i;
+                            Action finished = () =>
                             {
-                                images.Add(BitmapFactory.DecodeFile(p));
-                                // Callbacks may finish in any order, so images need not line up
-                                // with _ADList entries used by the click handler.
-                                if (images.Count == _ADList.Count) handler.Post(() => { ShowAD(images); });
-                            }, null, handler, FileSqlTable.UploadFile);
+                                if (System.Threading.Interlocked.Increment(ref done) == images.Length && images.Any(b => b != null)) handler.Post(() => { ShowAD(images.ToList()); });
+                            };
+                            FileManage.Download(_ADList[n]["GN_FILE1"], (p) =>
+                            {
+                                images[n] = BitmapFactory.DecodeFile(p);
+                                finished();
+                            }, finished, handler, FileSqlTable.UploadFile);
                         }
                     }
                     else
@@ -294,8 +297,6 @@ namespace TalreVio
                         });
                 }
                 var dt = DBHelper.GetDataList(GetMenuSql(Common.UD.NO_COMP, Common.UD.NO_USER, menuid));
-                // An empty submenu leaves the progress dialog open and the second grid blank.
-                if (dt.Count == 0) { return; }
                 if (_childDatas == null)
                 {
                     _childDatas = dt;
@@ -525,6 +526,7 @@ namespace TalreVio
                 int index = 0;
                 foreach (var image in images)
                 {
+                    if (image == null) { index++; continue; }
                     var iv = new ImageView(this);
                     iv.SetScaleType(ImageView.ScaleType.FitXy);
                     iv.SetImageBitmap(image);

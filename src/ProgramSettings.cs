@@ -139,9 +139,8 @@ WHERE f.ProID='{0}' ORDER BY f.SortNo", QuoteSqlValue(ProID), Settings.Language)
 								// Between fields are split into a start and an end copy, for
 								// example Date into Date_b and Date_e. A default value of "a|b"
 								// gives a to the start and b to the end, and only the first two
-								// parts are used. This renames the shared Fields entry itself, so
-								// the Query page's field keys and their Field values no longer
-								// agree.
+								// parts are used. The Query page of Fields is then this set, so
+								// its keys agree with the Field values and both ends are there.
 								f.Field += "_b";
 								f.Name += MenuGrid.Activitys.First().GetString(Resource.String.Query_Start);
 								f2.Field += "_e";
@@ -159,6 +158,7 @@ WHERE f.ProID='{0}' ORDER BY f.SortNo", QuoteSqlValue(ProID), Settings.Language)
 								_QueryFields.Add(f.Field, f);
 							}
 						}
+						Fields["Query"] = _QueryFields;
 					}
 
 				}
@@ -354,7 +354,8 @@ WHERE f.ProID='{0}' ORDER BY f.SortNo", QuoteSqlValue(ProID), Settings.Language)
 						(f.Control as View).Enabled = false;
 					}
 				} else {
-					(f.Control as View).Enabled = true;
+					// Key fields while editing and auto-number fields stay disabled, as SetValues left them.
+					(f.Control as View).Enabled = !(State == DataState.Edit && f.IsKey || f.DefaultType == DefaultType.AutoID || f.DefaultType == DefaultType.AutoID2);
 				}
 			}
 		}
@@ -535,6 +536,10 @@ WHERE f.ProID='{0}' ORDER BY f.SortNo", QuoteSqlValue(ProID), Settings.Language)
 								result.Add(f.Field + "_text", ((f.Control as iSelector) as TextView).Text);
 							}
 							break;
+						case ControlType.CustSelector:
+							// Customer selectors send their display text as field_text too; SetValues and the lists read it.
+							result.Add(f.Field + "_text", (f.Control as TextView).Text);
+							break;
 					}
 					result.Add(f.Field, f.Control.Value);
 				}
@@ -595,6 +600,7 @@ WHERE f.ProID='{0}' ORDER BY f.SortNo", QuoteSqlValue(ProID), Settings.Language)
                     case ControlType.DateField2: ctrl = new iDateField(context, fpair) {IsTwDate=true };break;
 					case ControlType.TimeField: ctrl = new iTimeText(context, fpair); break;
 					case ControlType.ComboBox: ctrl = new iComboBox(context, fpair); break;
+					case ControlType.UserSelector:
 					case ControlType.Selector: ctrl = new iSelector(context, fpair); break;
 					case ControlType.CheckBox: ctrl = new iCheckBox(context, fpair); break;
 					case ControlType.TextArea: ctrl = new iTextArea(context, fpair); break;

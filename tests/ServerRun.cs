@@ -41,6 +41,10 @@ namespace Tests
             _App.StopAsync().Wait();
             Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
             File.Delete(_Db);
+            if (Directory.Exists(_Db + ".files"))
+            {
+                Directory.Delete(_Db + ".files", true);
+            }
         }
     }
 }

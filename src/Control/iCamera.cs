@@ -82,7 +82,7 @@ namespace TalreVio.Control
             // cancel; otherwise open the camera screen directly.
             if (string.IsNullOrEmpty(Value) && Field.Mode != "CamereOnly")
             {
-                iDialog dialog = new iDialog(Context, Resource.Style.Dialog);
+                iDialog dialog = new iDialog(Context, Resource.Layout.Dialog);
                 dialog.FindViewById<LinearLayout>(Resource.Id.layout3).Visibility = ViewStates.Gone;
                 dialog.Window.SetGravity(GravityFlags.Bottom);
                 dialog.Window.Attributes.Y += 30;

@@ -25,6 +25,8 @@ namespace TalreVio.Control
             get { return _Value; }
             set
             {
+                // 清單還在載入時先記住，載入後再選取
+                _Value = value;
                 if (dt != null)
                 {
                     for (int i = 0; i < dt.Count; i++)
@@ -65,6 +67,8 @@ namespace TalreVio.Control
 
         void iSpinner_ItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
         {
+            // 選到的就是設定的值（載入或程式設定），不算使用者變更
+            if (dt[e.Position][_fs.ValueField] == _Value) return;
             _Value = dt[e.Position][_fs.ValueField];
             if (_change)
             {
@@ -100,7 +104,7 @@ namespace TalreVio.Control
                     }
                 }
 
-                handler.Post(() => { this.Adapter = new ArrayAdapter(this.Context, Android.Resource.Layout.SimpleSpinnerItem, ls); }); ;
+                handler.Post(() => { this.Adapter = new ArrayAdapter(this.Context, Android.Resource.Layout.SimpleSpinnerItem, ls); Value = _Value; }); ;
             }, null);
         }
 

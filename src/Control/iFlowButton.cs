@@ -37,7 +37,7 @@ namespace TalreVio.Control
         {
             if (d == null)
             {
-                d = new iDialog(Context, Resource.Style.NoTitleDilaog);
+                d = new iDialog(Context, Resource.Layout.NoTitleDilaog);
                 d.FindViewById<LinearLayout>(Resource.Id.field_other_buttons).Visibility = ViewStates.Gone;
 
                 LinearLayout.LayoutParams lp = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
@@ -410,6 +410,7 @@ namespace TalreVio.Control
                     {
                         Value = dataResult["CommentID"];
                         Field.Parent.Data[Field.Field] = dataResult["CommentID"];
+                        Field.Control.Value = dataResult["CommentID"];
                     }
                     return;
 

@@ -79,7 +79,7 @@ namespace TalreVio.Control
 
         public void BindDatas(Dictionary<string, string> query = null)
         {
-            if (Datas != null && Datas.Count > 0) return;
+            if (Datas != null && Datas.Count > 0 && ls != null) return;
             if (Field.Datas != null)
                 Datas = Field.Datas;
             else if (!string.IsNullOrWhiteSpace(_fs.SqlScript))

@@ -33,7 +33,7 @@ namespace TalreVio.Control
         {
             if (d == null)
             {
-                d = new iDialog(Context, Resource.Style.NoTitleDilaog);
+                d = new iDialog(Context, Resource.Layout.NoTitleDilaog);
                 d.FindViewById<LinearLayout>(Resource.Id.field_other_buttons).Visibility = ViewStates.Gone;
                 d.FindViewById<Button>(Resource.Id.undo_text).Click += (s, e2) =>
                 {

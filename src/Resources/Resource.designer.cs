@@ -414,6 +414,9 @@ namespace TalreVio
 			// aapt resource value: 0x7f030003
 			public const int CustSelectorDialog = 2130903043;
 			
+			// aapt resource value: 0x7f03001c
+			public const int Dialog = 2130903068;
+			
 			// aapt resource value: 0x7f030004
 			public const int EditDetail1 = 2130903044;
 			
@@ -435,8 +438,17 @@ namespace TalreVio
 			// aapt resource value: 0x7f03000a
 			public const int ImageSelector = 2130903050;
 			
+			// aapt resource value: 0x7f03001d
+			public const int ListenDialogTheme = 2130903069;
+			
 			// aapt resource value: 0x7f03000b
 			public const int Main = 2130903051;
+			
+			// aapt resource value: 0x7f03001e
+			public const int MyDialog = 2130903070;
+			
+			// aapt resource value: 0x7f03001f
+			public const int NoTitleDilaog = 2130903071;
 			
 			// aapt resource value: 0x7f03000c
 			public const int PayCode = 2130903052;
@@ -787,6 +799,9 @@ namespace TalreVio
 			
 			// aapt resource value: 0x7f050058
 			public const int menu_ChangeCompany = 2131034200;
+			
+			// aapt resource value: 0x7f050070
+			public const int menu_Menu = 2131034224;
 			
 			// aapt resource value: 0x7f050059
 			public const int menu_Password = 2131034201;

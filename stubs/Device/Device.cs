@@ -138,6 +138,8 @@ namespace DeviceStandIn
                     return w.Count >= 2 ? TypeText(w[1], string.Join(" ", w.Skip(2))) : Usage("type ID TEXT");
                 case "item":
                     return w.Count == 3 && int.TryParse(w[2], out int n) ? Item(w[1], n) : Usage("item ID N");
+                case "scroll":
+                    return w.Count == 2 ? Scroll(w[1]) : Usage("scroll ID");
                 case "back":
                     Phone.Back();
                     return null;
@@ -182,7 +184,7 @@ namespace DeviceStandIn
                     }
                     return Usage("wait MS");
                 default:
-                    return "unknown command: " + w[0] + " (screen, tap, long, type, item, back, menu, swipe, date, time, "
+                    return "unknown command: " + w[0] + " (screen, tap, long, type, item, scroll, back, menu, swipe, date, time, "
                         + "photo, file, scan, gps, nfc, push, net, js, wait, quit)";
             }
         }
@@ -208,6 +210,11 @@ namespace DeviceStandIn
             {
                 t.Spinner.SetSelection(t.Position);
                 return null;
+            }
+            if (t.ByText && Beside(t.View) is View field)
+            {
+                t.View = field;
+                t.ByText = false;
             }
             if (!t.View.Enabled)
             {
@@ -272,6 +279,10 @@ namespace DeviceStandIn
             {
                 return "no edit box named " + Quote(name);
             }
+            if (t.ByText && Beside(t.View) is EditText field)
+            {
+                t.View = field;
+            }
             if (!(t.View is EditText box))
             {
                 return Quote(name) + " is a " + t.View.GetType().Name + ", not an edit box";
@@ -280,6 +291,12 @@ namespace DeviceStandIn
             {
                 return Quote(name) + " is disabled";
             }
+            // the finger touches the box first: it takes the focus, which a read-only box cannot
+            if (!box.FocusableInTouchMode)
+            {
+                return Quote(name) + " is read-only";
+            }
+            box.RequestFocus();
             box.Text = text;
             return null;
         }
@@ -305,6 +322,38 @@ namespace DeviceStandIn
                 return Touch(list.GetChildAt(n), false, name);
             }
             return "no list named " + Quote(name);
+        }
+
+        // A form's label names the field beside it: a plain label followed in its row by an edit box,
+        // spinner, check box or button (the form has no ids for the fields it builds).
+        static View Beside(View label)
+        {
+            var row = label.Parent as ViewGroup;
+            if (label.GetType() != typeof(TextView) || row == null || row.Clickable)
+            {
+                return null;
+            }
+            int i = row.IndexOfChild(label);
+            var next = i + 1 < row.ChildCount ? row.GetChildAt(i + 1) : null;
+            // a field made of views (a phone number with its call button, a signature's button): its first button
+            if (next is ViewGroup parts && !(next is AdapterView))
+            {
+                next = FindView(parts, v => v is Button);
+            }
+            return next is EditText || next is Spinner || next is Button ? next : null;
+        }
+
+        // The finger drags the list to its last row and lets go: Android reports a touch scroll, then idle
+        // (the stand-in shows every row, so the last one is already the last visible).
+        string Scroll(string name)
+        {
+            if (!(Find(name)?.View is AbsListView list))
+            {
+                return "no list named " + Quote(name);
+            }
+            list.RaiseScrollStateChanged(ScrollState.TouchScroll);
+            list.RaiseScrollStateChanged(ScrollState.Idle);
+            return null;
         }
 
         string Swipe(string name, string[] numbers)

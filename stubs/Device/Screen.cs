@@ -140,6 +140,10 @@ namespace DeviceStandIn
             {
                 sb.Append(" \"").Append(Clean(text.Text)).Append('"');
             }
+            if (ImageName(view) != null)
+            {
+                sb.Append(" bg=").Append(ImageName(view));
+            }
             if (view is CheckBox check)
             {
                 sb.Append(check.Checked ? " [x]" : " [ ]");
@@ -260,6 +264,10 @@ namespace DeviceStandIn
                     {
                         found = new Target { View = v, ByText = true };
                     }
+                    else if (ImageName(v) == name)
+                    {
+                        found = new Target { View = v };
+                    }
                     return found != null;
                 });
                 if (found != null)
@@ -313,9 +321,16 @@ namespace DeviceStandIn
             return list.Adapter?.Count ?? 0;
         }
 
+        // The resource name of the view's id, or the number of an id given at run time.
         static string IdName(View view)
         {
-            return view.Id > 0 ? Phone.ResourceName(view.Id) : null;
+            return view.Id > 0 ? Phone.ResourceName(view.Id) ?? view.Id.ToString() : null;
+        }
+
+        // A button with neither id nor text is known by the image it shows (its background).
+        static string ImageName(View view)
+        {
+            return view is Button button && string.IsNullOrEmpty(button.Text) && IdName(view) == null ? Phone.BackgroundName(view) : null;
         }
 
         static IEnumerable<IMenuItem> Items(PopupMenu popup)

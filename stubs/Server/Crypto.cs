@@ -12,6 +12,7 @@ namespace TalreVio.Server
         // The key strings the app passes, kept as they are in its code.
         public const string EnvelopeKey = "<encryption-key>";            // src/HttpRequest.cs, the json= envelope
         public const string PasswordKey = "ENCRYPTION_KEY_PLACEHOLDER";  // src/Aid.cs, USERS.PassWord
+        public const string TextKey = "DECRYPT_KEY_PLACEHOLDER";         // src/Control/iSelector.cs, SplicingSql GetText
 
         public static string Encrypt(string text, string key)
         {

@@ -45,6 +45,7 @@ namespace TalreVio.Server
                 try
                 {
                     db.Execute(File.ReadAllText(seedPath));
+                    FileStore.Seed(db);
                 }
                 catch
                 {

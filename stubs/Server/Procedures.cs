@@ -9,8 +9,8 @@ namespace TalreVio.Server
     // One method per procedure or function, named as the app calls it:
     //   EXEC SP_x 'a','b'        -> public static List<Row> SP_x(Db db, string[] args)
     //   SELECT dbo.fn_x('a')     -> public static string fn_x(Db db, string a, ...), an SQLite function
-    // (A table-valued fn_x(...) in FROM would return List<Row> and get a pass in Sql that puts its rows there.)
-    public static class Procedures
+    //   FROM fn_x('a','b')       -> public static List<Row> fn_x(Db db, string[] args), its rows put there by Sql.Translate
+    public static partial class Procedures
     {
         static readonly Dictionary<string, MethodInfo> Methods = typeof(Procedures)
             .GetMethods(BindingFlags.Public | BindingFlags.Static)

@@ -23,6 +23,12 @@ namespace TalreVio.Server
         static readonly Dictionary<string, Func<HttpContext, Db, string, Task>> Handlers = new Dictionary<string, Func<HttpContext, Db, string, Task>>
         {
             { "handler/mobile2.ashx", Handler.Mobile2 },
+            { "handler/verify.aspx", Verify.Aspx },
+            { "template/mobileusersettings.html", (ctx, db, baseUrl) => Pages.Send(ctx, "Template/MobileUserSettings.html") },
+            { "mywebs/spec/link.aspx", Modes.LinkPage },
+            { "mobile/simplereport.html", (ctx, db, baseUrl) => Pages.Send(ctx, "Mobile/SimpleReport.html") },
+            { "mobile/flow/flowdata.aspx", Modes.FlowDataPage },
+            { "mobile/flow/flowhistory.aspx", Modes.FlowHistoryPage },
         };
 
         public static int Main(string[] args)
@@ -55,6 +61,8 @@ namespace TalreVio.Server
             app.Run(ctx => Route(ctx, db));
             app.Start();
             string address = Address(app);
+            // Mobile_Settings.LinkUrl: the report web part (MyWebs/...) is this server.
+            db.Execute("UPDATE Mobile_Settings SET LinkUrl=@0", address.TrimEnd('/'));
             Console.WriteLine("server stand-in on " + address + "login/Handler/Mobile2.ashx, data " + dbPath);
             return app;
         }

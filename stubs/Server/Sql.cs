@@ -51,10 +51,12 @@ namespace TalreVio.Server
         // Dates are kept as text in the app's own format, which Json.NET leaves alone and Convert.ToDateTime reads.
         public const string Now = "strftime('%Y/%m/%d %H:%M:%S','now','localtime')";
 
-        public static string Translate(string tsql)
+        // db: where table-valued fn_x(...) in FROM takes its rows (Procedures); without it they stay.
+        public static string Translate(string tsql, Db db = null)
         {
             List<Token> t = Lex(tsql);
             Schema(t);
+            if (db != null) TableFunctions(t, db);
             Functions(t);
             Concat(t);
             InsertInto(t);
@@ -298,6 +300,37 @@ namespace TalreVio.Server
                 t.RemoveRange(i + 1, close - i);
                 t[i] = new Token(Kind.Word, text);
             }
+        }
+
+        // FROM/JOIN fn_x('a','b') -> (SELECT 'v' AS "c", ... UNION ALL ...): the rows of Procedures.fn_x
+        static void TableFunctions(List<Token> t, Db db)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                int p = Prev(t, i), open = Next(t, i);
+                if (t[i].Kind != Kind.Word || p < 0 || !(t[p].Is("FROM") || t[p].Is("JOIN")) || open < 0 || !t[open].IsSymbol("(")) continue;
+                int close = Close(t, open);
+                if (close < 0) continue;
+                var args = new List<string>();
+                foreach (List<Token> a in Split(t.GetRange(open + 1, close - open - 1)))
+                {
+                    Token v = a.FirstOrDefault(x => x.Kind != Kind.Space && x.Kind != Kind.Comment);
+                    if (v != null) args.Add(v.Kind == Kind.String ? Unquote(v.Text) : v.Is("NULL") ? null : v.Text);
+                }
+                List<Row> rows = Procedures.Exec(db, t[i].Text, args);
+                if (rows == null) continue;
+                string select = rows.Count == 0 ? "SELECT NULL WHERE 0" : string.Join(" UNION ALL ", rows.Select(r =>
+                    "SELECT " + string.Join(",", r.Select(c => Literal(c.Value) + " AS \"" + c.Key.Replace("\"", "\"\"") + "\""))));
+                t.RemoveRange(i + 1, close - i);
+                t[i] = new Token(Kind.Word, "(" + select + ")");
+            }
+        }
+
+        static string Literal(object v)
+        {
+            if (v == null) return "NULL";
+            if (v is string s) return "'" + s.Replace("'", "''") + "'";
+            return System.Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         // SQLite type for a T-SQL type name.

@@ -70,6 +70,10 @@ namespace TalreVio.Code.Menu
                 // Group 233, id 201, order 8; the id must match case 201 in the click handler.
                 popup.Menu.Add(233, 201, 8, "更新離線設定");
             }
+            if (changeDataBase)
+            {
+                popup.Menu.Add(0, Resource.Id.DataBase, 9, Context.GetString(Resource.String.SelectDataBase));
+            }
         }
 
         private void Popup_MenuItemClick(object sender, PopupMenu.MenuItemClickEventArgs e)
@@ -122,6 +126,14 @@ namespace TalreVio.Code.Menu
                     }
                     break;
 
+                case Resource.Id.DataBase:
+                    {
+                        Intent intent = new Intent(Context, typeof(CommonActivity));
+                        intent.PutExtra("Type", "ChangeDataBase");
+                        Context.StartActivity(intent);
+                    }
+                    break;
+
                 case Resource.Id.Menu:
                     Context.StartActivity(new Intent(Context, typeof(Activity1)));
                     Context.Finish();
@@ -129,7 +141,7 @@ namespace TalreVio.Code.Menu
 
                 case Resource.Id.PrintQRCode:
                     {
-                        iDialog dialog = new iDialog(Context, Resource.Style.Dialog);
+                        iDialog dialog = new iDialog(Context, Resource.Layout.Dialog);
 
                         LinearLayout layout = dialog.FindViewById<LinearLayout>(Resource.Id.container);
                         // The card text is drawn in this barcode font, so the TextView shows a

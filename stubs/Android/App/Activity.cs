@@ -443,7 +443,7 @@ namespace Android.App
             Stop(a);
             a.Destroyed = true;
             a.Call("destroy");
-            foreach (Dialog d in Phone.Dialogs.Where(d => d.Context == a))
+            foreach (Dialog d in Phone.AllDialogs.Where(d => d.Context == a))
                 Phone.HideDialog(d);
             if (Phone.Popup != null && Phone.Popup.Context == a)
                 Phone.HidePopup(Phone.Popup);

@@ -434,10 +434,45 @@ namespace Android.Content
     {
         internal static readonly ContentResolver Instance = new ContentResolver();
 
-        // No content provider holds rows on this phone.
+        static readonly string[] ImageColumns = { "_id", "_data", "_display_name", "date_modified" };
+        static readonly string[] ImageTypes = { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp" };
+
+        // The media provider: the pictures in the phone's storage (sdcard/Pictures and sdcard/DCIM, with their
+        // sub-folders) are the rows of MediaStore.Images.Media.ExternalContentUri (or of .../<_id>), _id numbered
+        // in path order, date_modified in seconds. A selection "column=?" and a sortOrder "column [ASC|DESC]"
+        // apply. No other provider holds rows.
         public Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
         {
-            return null;
+            string images = "content://media/external/images/media", address = uri == null ? string.Empty : uri.ToString().TrimEnd('/');
+            if (address != images && !address.StartsWith(images + "/"))
+                return null;
+            string root = Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
+            IEnumerable<object[]> rows = new[] { "Pictures", "DCIM" }.Select(d => System.IO.Path.Combine(root, d)).Where(System.IO.Directory.Exists)
+                .SelectMany(d => System.IO.Directory.GetFiles(d, "*", System.IO.SearchOption.AllDirectories))
+                .Where(f => ImageTypes.Contains(System.IO.Path.GetExtension(f).ToLowerInvariant()))
+                .OrderBy(f => f, StringComparer.Ordinal)
+                .Select((f, i) => new object[] { (long)(i + 1), f, System.IO.Path.GetFileName(f),
+                    new DateTimeOffset(System.IO.File.GetLastWriteTimeUtc(f)).ToUnixTimeSeconds() });
+            if (address != images)
+                rows = rows.Where(r => r[0].ToString() == address.Substring(images.Length + 1));
+            if (selection != null && selection.Replace(" ", "").EndsWith("=?") && selectionArgs != null && selectionArgs.Length > 0)
+            {
+                int column = Array.IndexOf(ImageColumns, selection.Replace(" ", "").TrimEnd('?', '='));
+                rows = rows.Where(r => column >= 0 && Convert.ToString(r[column]) == selectionArgs[0]);
+            }
+            if (!string.IsNullOrWhiteSpace(sortOrder))
+            {
+                string[] order = sortOrder.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                int column = Array.IndexOf(ImageColumns, order[0]);
+                if (column >= 0)
+                    rows = order.Length > 1 && order[1].ToUpperInvariant() == "DESC"
+                        ? rows.OrderByDescending(r => r[column]) : rows.OrderBy(r => r[column]);
+            }
+            string[] names = projection ?? ImageColumns;
+            var cursor = new Android.Database.MatrixCursor(names);
+            foreach (object[] r in rows)
+                cursor.AddRow(names.Select(n => Array.IndexOf(ImageColumns, n) is int i && i >= 0 ? r[i] : null).ToArray());
+            return cursor;
         }
     }
 

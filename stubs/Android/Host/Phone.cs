@@ -192,9 +192,9 @@ namespace Android.Host
                 }
                 else if (_popup != null)
                     _popup.Dismiss();
-                else if (_dialogs.Count > 0)
+                else if (Dialogs.Count > 0)
                 {
-                    Dialog d = _dialogs[_dialogs.Count - 1];
+                    Dialog d = Dialogs[Dialogs.Count - 1];
                     if (d.Cancelable)
                         d.Cancel();
                 }
@@ -227,6 +227,12 @@ namespace Android.Host
         #region windows
 
         public static IReadOnlyList<Dialog> Dialogs
+        {
+            // an activity's dialogs are in its window: on screen only while it is the top one
+            get { Activity top = Top; return _dialogs.ToList().Where(d => !(d.Context is Activity) || d.Context == top).ToList(); }
+        }
+
+        internal static List<Dialog> AllDialogs
         {
             get { return _dialogs.ToList(); }
         }
@@ -349,6 +355,12 @@ namespace Android.Host
         public static string ResourceName(int id)
         {
             return AppResources.Name(null, id);
+        }
+
+        // The drawable a view was given with SetBackgroundResource, by name; null when none.
+        public static string BackgroundName(Android.Views.View view)
+        {
+            return view.BackgroundResource == 0 ? null : ResourceName(view.BackgroundResource);
         }
 
         public static int ResourceId(string kind, string name)

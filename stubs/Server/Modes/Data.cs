@@ -45,7 +45,7 @@ namespace TalreVio.Server
             string name;
             List<string> args;
             if (Sql.ParseExec(sql, out name, out args)) return Exec(db, name, args);
-            return db.Query(Sql.Translate(sql));
+            return db.Query(Sql.Translate(sql, db));
         }
 
         static List<Row> Exec(Db db, string name, List<string> args)
