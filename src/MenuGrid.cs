@@ -626,8 +626,9 @@ namespace TalreVio
                     if (response != null && response.Length > 2)
                     {
                         FlowActivity.Datas = DBHelper.JsonToList(response);
-                        // If BuildMenu has not built the adapter yet, it adds the tile itself from
-                        // Datas, so it is skipped here.
+                        // Waits for BuildMenu's adapter, as the favourites do; a tile that BuildMenu
+                        // already added from Datas is replaced, not doubled.
+                        for (int i = 0; _gridAdapter1 == null && i < 300; i++) { System.Threading.Thread.Sleep(100); }
                         if (_gridAdapter1 != null)
                         {
                             InsertFlowIcon();
