@@ -92,7 +92,7 @@ namespace TalreVio
 
             
 
-            Intent intent = new Intent(cxt, cxt.Class);
+            Intent intent = new Intent(cxt, typeof(Push));
             intent.AddFlags(ActivityFlags.ClearTop);
 
             Android.App.PendingIntent pIntent =
@@ -107,6 +107,7 @@ namespace TalreVio
                                 .SetContentTitle(title)
                                 .SetContentText(content)
                                 .SetColor((int)Color.White)
+                                .SetContentIntent(pIntent)
                                 .SetSmallIcon(Resource.Drawable.FCM)
                                 .SetLargeIcon(BitmapFactory.DecodeResource(cxt.Resources, Resource.Drawable.logoto));
             manager.Notify(0, notification.Build());

@@ -95,6 +95,7 @@ namespace TalreVio
         }
         public Action<string> Result;
         ResultType _ResultType;
+        readonly string _Id = Guid.NewGuid().ToString();//answer only the photo this face asked for
         public Action Faile = () => { };
         public Face()
         {
@@ -117,6 +118,7 @@ namespace TalreVio
             this._ResultType = rt;
             Context c = Common.CurrentActivity;
             Intent intent = new Intent(c, typeof(FaceActivity));
+            intent.PutExtra("face", _Id);
             c.StartActivity(intent);
         }
 
@@ -212,6 +214,7 @@ namespace TalreVio
 
         public override void OnReceive(Context context, Intent intent)
         {
+            if (intent.GetStringExtra("face") != _Id) return;
             var path = intent.GetStringExtra("path");
             if (_ResultType == ResultType.FaceFilePath)
             {
@@ -243,6 +246,7 @@ namespace TalreVio
         
         public void AddFace(string faceid=null)
         {
+            CreateFaceList();
             if (string.IsNullOrWhiteSpace(faceid))
             {
                 

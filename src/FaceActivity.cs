@@ -62,6 +62,7 @@ namespace TalreVio
                 {
                     Intent intent = new Intent(Face.Action);
                     intent.PutExtra("path", _path);
+                    intent.PutExtra("face", Intent.GetStringExtra("face"));
                     SendBroadcast(intent);
                 }
                 Finish();

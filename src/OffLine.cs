@@ -1077,6 +1077,7 @@ namespace TalreVio
                     else
                     {
                         HttpRequest.ExecuteCommand(command["sql"], JsonConvert.DeserializeObject<string[]>(command["datas"]));
+                        commands.Remove(command);
                     }
                 }
 

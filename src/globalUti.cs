@@ -327,7 +327,7 @@ namespace TalreVio
 		{
 			try 
 			{
-				view.LoadUrl (request.Url.Path);
+				view.LoadUrl (request.Url.ToString ());
 			}
 			catch(System.Exception er) { System.Console.WriteLine (er.ToString ()); }
 			return true;

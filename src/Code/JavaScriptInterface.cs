@@ -343,7 +343,7 @@ namespace TalreVio.Code
                 case "QueryValues":
                     var dic = new Dictionary<string, string>();
                     dic.Add("ProID", Common.CurrentPro.ProID);
-                    foreach (var f in Common.CurrentPro.Fields["Query"].Values)
+                    foreach (var f in Common.CurrentPro.QueryFields.Values)
                     {
                         if (f.Control != null)
                         {
@@ -407,10 +407,10 @@ namespace TalreVio.Code
                         });
                     }
 
-                    if (!string.IsNullOrEmpty(nguid))
+                    if (!string.IsNullOrEmpty(guid))
                     {
-                        HttpRequest.DeleteFile(nguid);
-                        DBHelper.ExecuteSqlLite("DELETE FROM UploadFile WHERE Guid='{0}'", nguid);
+                        HttpRequest.DeleteFile(guid);
+                        DBHelper.ExecuteSqlLite("DELETE FROM UploadFile WHERE Guid='{0}'", guid);
                     }
                     DBHelper.ExecuteSqlLite("INSERT INTO UploadFile(Guid,Path) VALUES('{0}','{1}')", nguid, filePath);
 

@@ -31,6 +31,7 @@ namespace TalreVio.Control
                 }
                 else
                 {
+                    Text = Field.Mode == "Panorama" ? "全景圖上傳" : Context.GetString(Resource.String.Mobile130);
                     // Read-only in both new and edit mode with no file: the whole field frame is
                     // hidden.
                     if (Field.IsReadOnlyNew && Field.IsReadOnlyEdit)

@@ -55,6 +55,9 @@ namespace TalreVio.Control
                 if (MediaPlayer != null)
                 {
                     MediaPlayer.Pause();
+                    // 表單回到前景時再播放（OnResume 會自行移除）；表單關閉時則不再播放
+                    if (!(Context as Activity).IsFinishing)
+                        Common.Events.Add(EventType.EditResume, OnResume);
                 }
             });
         }

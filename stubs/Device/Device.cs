@@ -31,6 +31,7 @@ namespace DeviceStandIn
         {
             Directory.CreateDirectory(dataDir);
             Phone.DataDir = Path.GetFullPath(dataDir);
+            SetOnline(!File.Exists(Path.Combine(Phone.DataDir, "net-off")));
             Phone.App = typeof(TalreVio.Resource).Assembly;
             Phone.Exited += code =>
             {
@@ -157,20 +158,27 @@ namespace DeviceStandIn
                 case "scan":
                     return w.Count == 2 ? Answer(command, w[1]) : Usage(command + " FILE");
                 case "gps":
+                    if (w.Count == 2 && (w[1] == "on" || w[1] == "off"))
+                    {
+                        Phone.SetLocationOn(w[1] == "on");
+                        return null;
+                    }
                     if (w.Count == 3 && TryNumber(w[1], out double lat) && TryNumber(w[2], out double lng))
                     {
                         Phone.SetLocation(lat, lng);
                         return null;
                     }
-                    return Usage("gps LAT LNG");
+                    return Usage("gps LAT LNG|on|off");
                 case "nfc":
                     return w.Count == 2 ? Nfc(w[1]) : Usage("nfc HEX");
                 case "push":
                     return w.Count == 3 ? Push(w[1], w[2]) : Usage("push TITLE BODY");
+                case "notification":
+                    return w.Count == 2 ? Notification(w[1]) : Usage("notification TITLE");
                 case "net":
                     if (w.Count == 2 && (w[1] == "on" || w[1] == "off"))
                     {
-                        Phone.Online = w[1] == "on";
+                        SetOnline(w[1] == "on");
                         return null;
                     }
                     return Usage("net on|off");
@@ -185,8 +193,25 @@ namespace DeviceStandIn
                     return Usage("wait MS");
                 default:
                     return "unknown command: " + w[0] + " (screen, tap, long, type, item, scroll, back, menu, swipe, date, time, "
-                        + "photo, file, scan, gps, nfc, push, net, js, wait, quit)";
+                        + "photo, file, scan, gps, nfc, push, notification, net, js, wait, quit)";
             }
+        }
+
+        // Connectivity stays as the person set it across starts of the app; with it off, every request of
+        // the app fails to connect, as on a phone with no network.
+        static void SetOnline(bool on)
+        {
+            Phone.Online = on;
+            string flag = Path.Combine(Phone.DataDir, "net-off");
+            if (on) File.Delete(flag); else File.WriteAllText(flag, string.Empty);
+            System.Net.Http.HttpClient.DefaultProxy = System.Net.WebRequest.DefaultWebProxy = new NoNetwork();
+        }
+
+        sealed class NoNetwork : System.Net.IWebProxy
+        {
+            public System.Net.ICredentials Credentials { get; set; }
+            public Uri GetProxy(Uri destination) { return Phone.Online ? destination : new Uri("http://127.0.0.1:9"); }
+            public bool IsBypassed(Uri host) { return Phone.Online; }
         }
 
         static string Usage(string form)
@@ -325,7 +350,7 @@ namespace DeviceStandIn
         }
 
         // A form's label names the field beside it: a plain label followed in its row by an edit box,
-        // spinner, check box or button (the form has no ids for the fields it builds).
+        // spinner, check box, button or picture (the form has no ids for the fields it builds).
         static View Beside(View label)
         {
             var row = label.Parent as ViewGroup;
@@ -335,12 +360,13 @@ namespace DeviceStandIn
             }
             int i = row.IndexOfChild(label);
             var next = i + 1 < row.ChildCount ? row.GetChildAt(i + 1) : null;
-            // a field made of views (a phone number with its call button, a signature's button): its first button
+            // a field made of views (a phone number with its call button, a signature's button): its first button,
+            // else its picture (a photo field once it holds a photo)
             if (next is ViewGroup parts && !(next is AdapterView))
             {
-                next = FindView(parts, v => v is Button);
+                next = FindView(parts, v => v is Button) ?? FindView(parts, v => v is ImageView);
             }
-            return next is EditText || next is Spinner || next is Button ? next : null;
+            return next is EditText || next is Spinner || next is Button || next is ImageView ? next : null;
         }
 
         // The finger drags the list to its last row and lets go: Android reports a touch scroll, then idle
@@ -446,6 +472,23 @@ namespace DeviceStandIn
             return Firebase.Messaging.FirebaseMessagingService.Deliver(message) ? null : "the app has no push message service";
         }
 
+        // Taps the notification in the shade with that title: as Android does, its content intent is sent (and an
+        // auto-cancel one goes away); without one the tap does nothing.
+        static string Notification(string title)
+        {
+            KeyValuePair<int, Notification> shown;
+            lock (NotificationManager.Shown)
+                shown = NotificationManager.Shown.LastOrDefault(kv => kv.Value?.ContentTitle == title);
+            if (shown.Value == null)
+                return "no notification \"" + title + "\"";
+            if (shown.Value.ContentIntent == null)
+                return "the notification has no tap action";
+            if (shown.Value.AutoCancel)
+                lock (NotificationManager.Shown) NotificationManager.Shown.Remove(shown.Key);
+            Phone.Post(() => Guard(shown.Value.ContentIntent.Send));
+            return null;
+        }
+
         // The page in the visible web view calls a method of its "CSharp" interface.
         string Js(string method, List<string> args)
         {
@@ -458,8 +501,9 @@ namespace DeviceStandIn
             {
                 return "the web view has no CSharp interface";
             }
+            // a page reaches only the methods exported to Java ([Export])
             var candidates = target.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
-                .Where(m => m.GetParameters().Length == args.Count).ToList();
+                .Where(m => m.GetParameters().Length == args.Count && m.IsDefined(typeof(Java.Interop.ExportAttribute), false)).ToList();
             var found = candidates.FirstOrDefault(m => m.Name == method)
                 ?? candidates.FirstOrDefault(m => string.Equals(m.Name, method, StringComparison.OrdinalIgnoreCase));
             if (found == null)

@@ -264,8 +264,14 @@ namespace DeviceStandIn
                     {
                         found = new Target { View = v, ByText = true };
                     }
-                    else if (ImageName(v) == name)
+                    else if (ImageName(v) == name || v is ImageView image && IdName(v) == null && "src=" + image.Source == name)
                     {
+                        // a picture without id (a banner) is known by what it shows, as printed: src=...
+                        found = new Target { View = v };
+                    }
+                    else if (v is SurfaceView && Org.Videolan.Libvlc.MediaPlayer.ForView(v)?.Media?.ToString() == name)
+                    {
+                        // a video is known by the address it plays
                         found = new Target { View = v };
                     }
                     return found != null;

@@ -26,9 +26,15 @@ namespace TalreVio.Server
             { "handler/verify.aspx", Verify.Aspx },
             { "template/mobileusersettings.html", (ctx, db, baseUrl) => Pages.Send(ctx, "Template/MobileUserSettings.html") },
             { "mywebs/spec/link.aspx", Modes.LinkPage },
+            { "mywebs/spec/link.ashx", Modes.HtmlViewPage },
             { "mobile/simplereport.html", (ctx, db, baseUrl) => Pages.Send(ctx, "Mobile/SimpleReport.html") },
+            { "mobile/notice.aspx", (ctx, db, baseUrl) => Pages.Send(ctx, "Mobile/Notice.html") },
+            { "mobile/groupbuy.aspx", (ctx, db, baseUrl) => Pages.Send(ctx, "Mobile/GroupBuy.html") },
             { "mobile/flow/flowdata.aspx", Modes.FlowDataPage },
             { "mobile/flow/flowhistory.aspx", Modes.FlowHistoryPage },
+            { "handler/common.aspx", Location.Aspx },
+            { "handler/mobile.aspx", MobileAspx.Aspx },
+            { "mobile/googlemap.html", (ctx, db, baseUrl) => Pages.Send(ctx, "Mobile/GoogleMap.html") },
         };
 
         public static int Main(string[] args)
@@ -85,6 +91,12 @@ namespace TalreVio.Server
                     return h.Value(ctx, db, baseUrl);
                 }
             }
+            // the face service that GetFaceApi names: <base>face/v1.0/<method>
+            int face = path.IndexOf("/face/v1.0/", StringComparison.OrdinalIgnoreCase);
+            if (face >= 0) return FaceService.Serve(ctx, db, path.Substring(face + 11));
+            // a kept file by its name: <base>Download/<FileName> (the update package)
+            int download = path.LastIndexOf("/download/", StringComparison.OrdinalIgnoreCase);
+            if (download >= 0) return Packages.Send(ctx, db, Uri.UnescapeDataString(path.Substring(download + 10)));
             Handler.Log(ctx.Request.Method, "no handler for " + ctx.Request.Path);
             ctx.Response.StatusCode = 404;
             return Task.CompletedTask;

@@ -794,3 +794,201 @@ INSERT INTO Mobile_Menu (MenuID, ParentID, Name, Icon, ListIcon, ClickUrl, Backg
 
 -- chair / ch1234: the password as Common.Encrypt writes it (issue 10)
 UPDATE USERS SET PassWord = '3MYj3V8U/e4UkwieOyN2ApL7AAM2psNs15zKri0nJfQ=' WHERE USERID = 'chair';
+
+-- Meter readings: scanning, NFC cards, location and payment codes (issue 13) -----------------------------------
+-- 抄表作業 (P_METER, Single, ST1_METER): 住戶卡 (virtual TextBox: an NFC card's 10-digit number; ChangeBy NO_CUST,
+-- whose Sql default is the card's household in ST1_DRCARD, then a runsql message); 錶號 (QRCodeText; its changefields
+-- command brings the meter's last reading); 位置 (Position Map: GoogleMap.html), 定位 (Position Button: the device's
+-- position into 位置), 地址 (Position Address: Handler/Common.aspx Location, the nearest building of ST1_BUDM by
+-- GN_LAT/GN_LNG), 全螢幕地圖 (CommandButton opengooglemap), 繳費條碼 (PayCode: title*/code*/memo* of an unpaid reading).
+ALTER TABLE ST1_BUDM ADD COLUMN GN_LAT NUMERIC;
+ALTER TABLE ST1_BUDM ADD COLUMN GN_LNG NUMERIC;
+ALTER TABLE ST1_BUDM ADD COLUMN GN_ADDR TEXT;
+UPDATE ST1_BUDM SET GN_LAT = 25.0330, GN_LNG = 121.5654, GN_ADDR = '台北市信義區綠園路1號' WHERE NO_COMP = 'C01' AND NO_BUILD = 'A';
+UPDATE ST1_BUDM SET GN_LAT = 25.0352, GN_LNG = 121.5681, GN_ADDR = '台北市信義區綠園路9號' WHERE NO_COMP = 'C01' AND NO_BUILD = 'B';
+INSERT INTO ST1_DRCARD (NO_COMP, NO_BUILD, NO_ARCH, NO_CUST, NO_CARD, YN_STOP) VALUES ('C01', 'B', 'B1', 'K003', '3300106756', 'N');
+CREATE TABLE IF NOT EXISTS ST1_METER (
+    NO_METER TEXT PRIMARY KEY COLLATE NOCASE,
+    NO_COMP  TEXT COLLATE NOCASE,
+    NO_CUST  TEXT COLLATE NOCASE,
+    NO_QR    TEXT,                -- the meter's code (QR label)
+    QT_LAST  NUMERIC,
+    QT_READ  NUMERIC,
+    QT_AMT   NUMERIC,
+    GN_POS   TEXT,                -- 'lat,lng'
+    GN_ADDR  TEXT,
+    YN_PAID  TEXT
+);
+INSERT INTO ST1_METER (NO_METER, NO_COMP, NO_CUST, NO_QR, QT_LAST, QT_READ, QT_AMT, GN_POS, GN_ADDR, YN_PAID) VALUES
+    ('M20240501001', 'C01', 'K001', 'WM-A-3F', 1200, 1250, 250, '25.0330,121.5654', '台北市信義區綠園路1號', 'Y'),
+    ('M20240601001', 'C01', 'K001', 'WM-A-3F', 1250, 1310, 300, '25.0330,121.5654', '台北市信義區綠園路1號', 'N');
+INSERT INTO Mobile_ProgramSettings (ProID, ProName, ProType, TableName, IsSingleRow, SortNo, Visible) VALUES
+    ('P_METER', '抄表作業', 'Single', 'ST1_METER', '0', 17, '1');
+INSERT INTO Mobile_PageSettings (ProID, PageID, PageName, ListType, Permission) VALUES ('P_METER', 'Head', '抄表作業', 'Normal', '1,2,3');
+INSERT INTO Mobile_FieldSettings (ProID, PageID, Field, Name, ControlType, SortNo, IsKey, IsShowGrid, IsAllowBlank, Visible, IsVirtualField,
+                                  DefaultType, DefaultValue, SqlScript, ChangeBy, Mode, Format, Command, QueryType, OrderBy) VALUES
+    ('P_METER', 'Head', 'NO_METER', '單號', 'TextBox', 1, '1', '1', '0', '1', '0', 'AutoID', 'M', NULL, NULL, NULL, NULL, NULL, NULL, 'Desc'),
+    ('P_METER', 'Head', 'GN_CARD', '住戶卡', 'TextBox', 2, '0', '0', '1', '1', '1', NULL, NULL, NULL, 'NO_CUST', NULL, NULL,
+     '{"runsql":"SELECT ''已讀取 '' + NM_CUSTS + '' 的住戶卡'' FROM CO1_CUST WHERE NO_COMP=''@@NO_COMP#s@@'' AND NO_CUST=''@@NO_CUST#r@@''"}', NULL, NULL),
+    ('P_METER', 'Head', 'NO_CUST', '住戶', 'TextBox', 3, '0', '1', '1', '1', '0', 'Sql',
+     'SELECT NO_CUST FROM ST1_DRCARD WHERE NO_COMP=''@@NO_COMP#s@@'' AND NO_CARD=''@@GN_CARD#r@@'' AND ISNULL(YN_STOP,''N'')=''N''', NULL, NULL, NULL, NULL, NULL, NULL, NULL),
+    ('P_METER', 'Head', 'NO_QR', '錶號', 'QRCodeText', 4, '0', '1', '1', '1', '0', NULL, NULL, NULL, NULL, NULL, NULL,
+     '{"changefields":{"QT_LAST":"SELECT QT_READ FROM ST1_METER WHERE NO_COMP=''@@NO_COMP#s@@'' AND NO_QR=''@@NO_QR#r@@'' ORDER BY NO_METER DESC"}}', NULL, NULL),
+    ('P_METER', 'Head', 'QT_LAST', '上期度數', 'NumberField', 5, '0', '0', '1', '1', '0', NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL),
+    ('P_METER', 'Head', 'QT_READ', '本期度數', 'NumberField', 6, '0', '0', '1', '1', '0', NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL),
+    ('P_METER', 'Head', 'QT_AMT', '金額', 'NumberField', 7, '0', '1', '1', '1', '0', NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL),
+    ('P_METER', 'Head', 'GN_POS', '位置', 'Position', 8, '0', '0', '1', '1', '0', NULL, NULL, NULL, NULL, 'Map', NULL, NULL, NULL, NULL),
+    ('P_METER', 'Head', 'BTN_LOC', '定位', 'Position', 9, '0', '0', '1', '1', '1', NULL, NULL, NULL, NULL, 'Button', 'GN_POS', NULL, NULL, NULL),
+    ('P_METER', 'Head', 'GN_ADDR', '地址', 'Position', 10, '0', '0', '1', '1', '0', NULL, NULL, NULL, NULL, 'Address', NULL, NULL, NULL, NULL),
+    ('P_METER', 'Head', 'BTN_MAP', '全螢幕地圖', 'CommandButton', 11, '0', '0', '1', '1', '1', NULL, NULL, NULL, NULL, NULL, NULL, '{"opengooglemap":"GN_POS"}', NULL, NULL),
+    ('P_METER', 'Head', 'BTN_PAY', '繳費條碼', 'PayCode', 12, '0', '0', '1', '1', '1', NULL, NULL,
+     'SELECT ''繳費單號'' AS title1, NO_METER AS code1, ''應繳金額 '' + CAST(QT_AMT AS varchar) + '' 元'' AS title2, ''*'' + CAST(QT_AMT AS varchar) + ''*'' AS code2, ''錶號 '' + NO_QR + ''\n請於超商出示條碼繳費'' AS memo1 FROM ST1_METER WHERE NO_METER=''@@NO_METER#r@@'' AND ISNULL(YN_PAID,''N'')<>''Y''',
+     NULL, NULL, NULL, NULL, NULL, NULL),
+    ('P_METER', 'Head', 'NO_COMP', '公司', 'TextBox', 13, '0', '0', '1', '0', '0', 'Session', 'NO_COMP', NULL, NULL, NULL, NULL, NULL, NULL, NULL),
+    ('P_METER', 'Query', 'NO_COMP', '公司', 'TextBox', 1, '0', '0', '1', '0', '0', 'Session', 'NO_COMP', NULL, NULL, NULL, NULL, NULL, 'Equal', NULL);
+INSERT INTO Mobile_Permission (USERID, ProID, YN_ADD, YN_UPD, YN_DEL) VALUES ('manager', 'P_METER', 'Y', 'Y', 'Y');
+INSERT INTO Mobile_Menu (MenuID, ParentID, Name, Icon, ListIcon, ClickUrl, BackgroundColor, Count, CountSql, SortNo) VALUES
+    ('P_METER', 'G_WORK', NULL, NULL, NULL, NULL, NULL, 0, NULL, 8);
+
+-- Cameras: a live stream in a form (issue 15) -----------------------------------------------------------------
+-- 監視畫面 (P_CCTV, Single, ST1_CCTV): a camera's place and its stream (VideoView, Height 400; GN_URL is an rtsp or
+-- http address that the LibVLC stand-in keeps and never contacts) and the camera's page (UrlButton, leaves the form).
+CREATE TABLE IF NOT EXISTS ST1_CCTV (
+    NO_CAM  TEXT PRIMARY KEY COLLATE NOCASE,
+    NO_COMP TEXT COLLATE NOCASE,
+    NM_CAM  TEXT NOT NULL,
+    GN_URL  TEXT
+);
+INSERT INTO ST1_CCTV (NO_CAM, NO_COMP, NM_CAM, GN_URL) VALUES
+    ('CAM01', 'C01', '大廳', 'rtsp://cam.invalid:554/live/lobby'),
+    ('CAM02', 'C01', '停車場', 'http://cam.invalid/live/parking.m3u8');
+INSERT INTO Mobile_ProgramSettings (ProID, ProName, ProType, TableName, IsSingleRow, SortNo, Visible) VALUES
+    ('P_CCTV', '監視畫面', 'Single', 'ST1_CCTV', '0', 17, '1');
+INSERT INTO Mobile_PageSettings (ProID, PageID, PageName, ListType, Permission) VALUES ('P_CCTV', 'Head', '監視畫面', 'Normal', '1,2,3');
+INSERT INTO Mobile_FieldSettings (ProID, PageID, Field, Name, ControlType, SortNo, IsKey, IsShowGrid, IsAllowBlank, Visible, IsVirtualField,
+                                  DefaultType, DefaultValue, SqlScript, QueryType, OrderBy, Height) VALUES
+    ('P_CCTV', 'Head', 'NO_CAM', '編號', 'TextBox', 1, '1', '1', '0', '1', '0', NULL, NULL, NULL, NULL, 'Asc', NULL),
+    ('P_CCTV', 'Head', 'NM_CAM', '位置', 'TextBox', 2, '0', '1', '0', '1', '0', NULL, NULL, NULL, NULL, NULL, NULL),
+    ('P_CCTV', 'Head', 'GN_URL', '即時影像', 'VideoView', 3, '0', '0', '1', '1', '0', NULL, NULL, NULL, NULL, NULL, '400'),
+    ('P_CCTV', 'Head', 'BTN_PAGE', '攝影機資訊', 'UrlButton', 4, '0', '0', '1', '1', '1', NULL, NULL, 'Mobile/Cctv.aspx?cam=@@NO_CAM#r@@', NULL, NULL, NULL),
+    ('P_CCTV', 'Head', 'NO_COMP', '公司', 'TextBox', 5, '0', '0', '1', '0', '0', 'Session', 'NO_COMP', NULL, NULL, NULL, NULL),
+    ('P_CCTV', 'Query', 'NO_COMP', '公司', 'TextBox', 1, '0', '0', '1', '0', '0', 'Session', 'NO_COMP', NULL, 'Equal', NULL, NULL);
+INSERT INTO Mobile_Permission (USERID, ProID, YN_ADD, YN_UPD, YN_DEL) VALUES ('manager', 'P_CCTV', 'Y', 'Y', 'Y');
+INSERT INTO Mobile_Menu (MenuID, ParentID, Name, Icon, ListIcon, ClickUrl, BackgroundColor, Count, CountSql, SortNo) VALUES
+    ('P_CCTV', 'G_WORK', NULL, NULL, NULL, NULL, NULL, 0, NULL, 8);
+
+-- Server instructions and the update package (issue 17) ---------------------------------------------------------
+-- Mobile_IntervalCheck: what SP_AppCommonDatas 'IntervalCheck' answers the home screen's poll, the first active row
+-- for the company and user ('' = all): type 1 sign-out, 2 message then update (while a newer version is kept),
+-- 3 message, 4 open program proid, 5 open url; 0 only keeps the poll going. interval: seconds to the next poll.
+CREATE TABLE IF NOT EXISTS Mobile_IntervalCheck (
+    ID        INTEGER PRIMARY KEY,
+    NO_COMP   TEXT COLLATE NOCASE,
+    NO_USER   TEXT COLLATE NOCASE,
+    type      TEXT,
+    msg       TEXT,
+    proid     TEXT,
+    url       TEXT,
+    interval  INTEGER,
+    YN_ACTIVE TEXT DEFAULT 'N'
+);
+INSERT INTO Mobile_IntervalCheck (ID, NO_COMP, NO_USER, type, msg, proid, url, interval, YN_ACTIVE) VALUES
+    (1, '', '', '0', NULL, NULL, NULL, 600, 'Y'),
+    (2, 'C01', 'manager', '1', NULL, NULL, NULL, 0, 'N'),
+    (3, 'C01', '', '2', '有新版本，請更新', NULL, NULL, 0, 'N'),
+    (4, 'C01', '', '3', '今晚22:00停水，請預先儲水', NULL, NULL, 0, 'N'),
+    (5, 'C01', 'manager', '4', NULL, 'P_REPAIR', NULL, 0, 'N'),
+    (6, 'C01', '', '5', NULL, NULL, 'Template/MobileUserSettings.html', 0, 'N');
+-- Mobile_AppVersion: the versions kept of the app's package, each a SY0_UploadFile file (served at .../Download/<FileName>).
+CREATE TABLE IF NOT EXISTS Mobile_AppVersion (
+    PackageName TEXT COLLATE NOCASE,
+    VersionName TEXT,
+    GUID        TEXT COLLATE NOCASE
+);
+INSERT INTO SY0_UploadFile (GUID, FileName, NO_COMP, ProID) VALUES ('5b7e0c42-1a9d-4f3e-b6c8-0d2e4f6a1701', 'TalreVio_1.1.apk', '', 'APP');
+INSERT INTO Mobile_AppVersion (PackageName, VersionName, GUID) VALUES ('com.talrevio.app', '1.1', '5b7e0c42-1a9d-4f3e-b6c8-0d2e4f6a1701');
+
+-- Offline work (issue 16): Mobile_OffLine drives OffLine.Down for users whose YN_OFFLINE is 'Y' ------------
+-- DataType Update (DT_TRN newer than the device's last download: download again), Pro (ProIDs: settings,
+-- permissions, defaults, selector data), GetDatas (Sql -> the record file <ProIDs><PageID>ProgramDatas),
+-- DataTableLite (Sql -> the local SQLite table TableName). MOBILE_MENUMAP/MENUNOD: per-company/node menu names.
+-- field / fd1234: a C01 staff member who may work offline, with full rights on P_REPAIR.
+CREATE TABLE IF NOT EXISTS Mobile_OffLine (
+    No        INTEGER PRIMARY KEY,
+    SortNo    INTEGER,
+    DataType  TEXT,
+    DT_TRN    TEXT,
+    TableName TEXT,
+    Sql       TEXT,
+    ProIDs    TEXT,
+    PageID    TEXT
+);
+CREATE TABLE IF NOT EXISTS MOBILE_MENUMAP (NO_COMP TEXT COLLATE NOCASE, MenuID TEXT COLLATE NOCASE, Name TEXT, Icon TEXT, ListIcon TEXT);
+CREATE TABLE IF NOT EXISTS MOBILE_MENUNOD (NO_NOD TEXT COLLATE NOCASE, MenuID TEXT COLLATE NOCASE, Name TEXT, Icon TEXT, ListIcon TEXT);
+INSERT INTO Mobile_OffLine (No, SortNo, DataType, DT_TRN, TableName, Sql, ProIDs, PageID) VALUES
+    (1, 1, 'Update', '2024/01/01 00:00:00', NULL, NULL, NULL, NULL),
+    (2, 2, 'Pro', NULL, NULL, NULL, 'P_REPAIR', NULL),
+    (3, 3, 'GetDatas', NULL, NULL, 'SELECT * FROM ST1_REPAIR WHERE NO_COMP=''@@NO_COMP#s@@''', 'P_REPAIR', 'Head'),
+    (4, 4, 'DataTableLite', NULL, 'ST1_REPAIRTYPE', 'SELECT NO_TYPE, NM_TYPE FROM ST1_REPAIRTYPE', NULL, NULL);
+INSERT INTO USERS (USERID, USERNAME, PassWord) VALUES ('field', '張外勤', 'R+s0a/WXJg+dwBB70R6prctLMy4uKhRkW6wsFNh0XEg=');   -- fd1234
+INSERT INTO SY0_USERD3 (NO_USER, NO_COMP, NO_EMP, NO_UNIT, YN_OFFLINE) VALUES ('field', 'C01', 'E003', 'ADM', 'Y');
+INSERT INTO Mobile_Permission (USERID, ProID, YN_ADD, YN_UPD, YN_DEL) VALUES ('field', 'P_REPAIR', 'Y', 'Y', 'Y');
+
+-- No poll is kept going unless asked for: a sleeping poll keeps the device busy (issue 17)
+UPDATE Mobile_IntervalCheck SET YN_ACTIVE = 'N' WHERE ID = 1;
+
+-- Face recognition (issue 14) ----------------------------------------------------------------------------------
+-- handler/mobile.aspx GetFaceApi names the face service served by this server (FaceService.cs) with FaceApi_Key's key
+-- and the size (pixels) pictures are halved down to. The service keeps its face lists (FaceApi_List), their faces
+-- (FaceApi_Face, searchable once the list is trained) and detected faces (FaceApi_Detected), each by its print.
+-- The back end keeps the companies whose face list was created (SY0_FACELIST) and each user's face (SY0_USERFACE).
+-- 人臉打卡 (P_CHECKIN, Single, ST1_CHECKIN): 本人打卡 (FaceButton: verifies the signed-in user's face, then its
+-- changefields fill 人員/姓名 from the session); 辨識人員 (FaceButton, Mode FindSimilar: 人員/姓名 from the matched user).
+CREATE TABLE IF NOT EXISTS FaceApi_Key (SubscriptionKey TEXT, SizeLimit INTEGER);
+CREATE TABLE IF NOT EXISTS FaceApi_List (ListID TEXT PRIMARY KEY COLLATE NOCASE, Name TEXT);
+CREATE TABLE IF NOT EXISTS FaceApi_Face (PersistedFaceID TEXT PRIMARY KEY COLLATE NOCASE, ListID TEXT COLLATE NOCASE, Print BLOB, Trained INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS FaceApi_Detected (FaceID TEXT PRIMARY KEY COLLATE NOCASE, Print BLOB);
+CREATE TABLE IF NOT EXISTS SY0_FACELIST (NO_COMP TEXT PRIMARY KEY COLLATE NOCASE);
+CREATE TABLE IF NOT EXISTS SY0_USERFACE (NO_COMP TEXT COLLATE NOCASE, NO_USER TEXT COLLATE NOCASE, FaceID TEXT, PRIMARY KEY (NO_COMP, NO_USER));
+INSERT INTO FaceApi_Key (SubscriptionKey, SizeLimit) VALUES ('7f3e9a21c04b4d58b6e2a9d1c3f50e14', 1600);
+CREATE TABLE IF NOT EXISTS ST1_CHECKIN (
+    NO_CHECK TEXT PRIMARY KEY COLLATE NOCASE,
+    NO_COMP  TEXT COLLATE NOCASE,
+    NO_USER  TEXT COLLATE NOCASE,
+    NM_USER  TEXT
+);
+INSERT INTO Mobile_ProgramSettings (ProID, ProName, ProType, TableName, IsSingleRow, SortNo, Visible) VALUES
+    ('P_CHECKIN', '人臉打卡', 'Single', 'ST1_CHECKIN', '0', 18, '1');
+INSERT INTO Mobile_PageSettings (ProID, PageID, PageName, ListType, Permission) VALUES ('P_CHECKIN', 'Head', '人臉打卡', 'Normal', '1,2,3');
+INSERT INTO Mobile_FieldSettings (ProID, PageID, Field, Name, ControlType, SortNo, IsKey, IsShowGrid, IsAllowBlank, Visible, IsVirtualField,
+                                  DefaultType, DefaultValue, Mode, Command, QueryType, OrderBy) VALUES
+    ('P_CHECKIN', 'Head', 'NO_CHECK', '單號', 'TextBox', 1, '1', '1', '0', '1', '0', 'AutoID', 'F', NULL, NULL, NULL, 'Desc'),
+    ('P_CHECKIN', 'Head', 'BTN_VERIFY', '本人打卡', 'FaceButton', 2, '0', '0', '1', '1', '1', NULL, NULL, NULL,
+     '{"changefields":{"NO_USER":"@@NO_USER#s@@","NM_USER":"SELECT USERNAME FROM USERS WHERE USERID=''@@NO_USER#s@@''"}}', NULL, NULL),
+    ('P_CHECKIN', 'Head', 'BTN_FIND', '辨識人員', 'FaceButton', 3, '0', '0', '1', '1', '1', NULL, NULL, 'FindSimilar',
+     '{"fields":{"NO_USER":"USERID","NM_USER":"USERNAME"}}', NULL, NULL),
+    ('P_CHECKIN', 'Head', 'NO_USER', '人員', 'TextBox', 4, '0', '1', '0', '1', '0', NULL, NULL, NULL, NULL, NULL, NULL),
+    ('P_CHECKIN', 'Head', 'NM_USER', '姓名', 'TextBox', 5, '0', '1', '1', '1', '0', NULL, NULL, NULL, NULL, NULL, NULL),
+    ('P_CHECKIN', 'Head', 'NO_COMP', '公司', 'TextBox', 6, '0', '0', '1', '0', '0', 'Session', 'NO_COMP', NULL, NULL, NULL, NULL),
+    ('P_CHECKIN', 'Query', 'NO_COMP', '公司', 'TextBox', 1, '0', '0', '1', '0', '0', 'Session', 'NO_COMP', NULL, NULL, 'Equal', NULL);
+INSERT INTO Mobile_Permission (USERID, ProID, YN_ADD, YN_UPD, YN_DEL) VALUES ('manager', 'P_CHECKIN', 'Y', 'Y', 'Y');
+INSERT INTO Mobile_Menu (MenuID, ParentID, Name, Icon, ListIcon, ClickUrl, BackgroundColor, Count, CountSql, SortNo) VALUES
+    ('P_CHECKIN', 'G_WORK', NULL, NULL, NULL, NULL, NULL, 0, NULL, 10);
+
+-- Offline work (issue 16): the master-detail program P_DISPATCH offline too (head and lines), for field ------
+UPDATE Mobile_OffLine SET ProIDs = 'P_REPAIR,P_DISPATCH' WHERE No = 2;
+INSERT INTO Mobile_OffLine (No, SortNo, DataType, DT_TRN, TableName, Sql, ProIDs, PageID) VALUES
+    (5, 5, 'GetDatas', NULL, NULL, 'SELECT * FROM ST1_REPAIR WHERE NO_COMP=''@@NO_COMP#s@@''', 'P_DISPATCH', 'Head'),
+    (6, 6, 'GetDatas', NULL, NULL, 'SELECT d.* FROM ST1_DISPATCH d JOIN ST1_REPAIR r ON r.NO_REPAIR=d.NO_REPAIR WHERE r.NO_COMP=''@@NO_COMP#s@@''', 'P_DISPATCH', 'Body');
+INSERT INTO Mobile_Permission (USERID, ProID, YN_ADD, YN_UPD, YN_DEL, YN_DADD, YN_DUPD, YN_DDEL) VALUES ('field', 'P_DISPATCH', 'Y', 'Y', 'Y', 'Y', 'Y', 'Y');
+
+-- A web part in a form (issue 12): 監視畫面's camera page, an HtmlView field (virtual) that loads LinkUrl's
+-- MyWebs/Spec/Link.ashx?TYPE=Mobile_HtmlView with the record's key values.
+INSERT INTO Mobile_FieldSettings (ProID, PageID, Field, Name, ControlType, SortNo, IsKey, IsShowGrid, IsAllowBlank, Visible, IsVirtualField, Height) VALUES
+    ('P_CCTV', 'Head', 'GN_INFO', '說明', 'HtmlView', 6, '0', '0', '1', '1', '1', '200');
+
+-- Offline work (issue 16): the patrols program P_PATROL offline too (photos and files queued), for field --------
+UPDATE Mobile_OffLine SET ProIDs = 'P_REPAIR,P_DISPATCH,P_PATROL' WHERE No = 2;
+INSERT INTO Mobile_OffLine (No, SortNo, DataType, DT_TRN, TableName, Sql, ProIDs, PageID) VALUES
+    (7, 7, 'GetDatas', NULL, NULL, 'SELECT * FROM ST1_PATROL WHERE NO_COMP=''@@NO_COMP#s@@''', 'P_PATROL', 'Head');
+INSERT INTO Mobile_Permission (USERID, ProID, YN_ADD, YN_UPD, YN_DEL) VALUES ('field', 'P_PATROL', 'Y', 'Y', 'Y');

@@ -144,15 +144,20 @@ namespace Android.App
         {
         }
 
+        // stand-in: the notifications in the shade, by id (a new one with the same id replaces the old)
+        public static readonly System.Collections.Generic.Dictionary<int, Notification> Shown = new System.Collections.Generic.Dictionary<int, Notification>();
+
         // The phone shows "title: text".
         public void Notify(int id, Notification notification)
         {
             string text = notification?.ContentText ?? notification?.TickerText;
             Phone.Note("notification", (notification?.ContentTitle ?? string.Empty) + (text != null ? ": " + text : string.Empty));
+            lock (Shown) Shown[id] = notification;
         }
 
         public void Cancel(int id)
         {
+            lock (Shown) Shown.Remove(id);
         }
     }
 

@@ -471,7 +471,7 @@ namespace Android.Content
             string[] names = projection ?? ImageColumns;
             var cursor = new Android.Database.MatrixCursor(names);
             foreach (object[] r in rows)
-                cursor.AddRow(names.Select(n => Array.IndexOf(ImageColumns, n) is int i && i >= 0 ? r[i] : null).ToArray());
+                cursor.AddRow(names.Select(n => Array.IndexOf(ImageColumns, n)).Select(i => i >= 0 ? r[i] : null).ToArray());
             return cursor;
         }
     }

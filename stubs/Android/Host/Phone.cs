@@ -332,6 +332,16 @@ namespace Android.Host
             Post(() => LocationChanged?.Invoke(lat, lng));
         }
 
+        // The phone's location setting (gps on|off): while off no provider is enabled and no position is given;
+        // a change is broadcast as PROVIDERS_CHANGED, as Android does.
+        public static bool LocationOn = true;
+
+        public static void SetLocationOn(bool on)
+        {
+            LocationOn = on;
+            Post(() => Application.Context?.SendBroadcast(new Android.Content.Intent("android.location.PROVIDERS_CHANGED")));
+        }
+
         // An NFC tag: Android's foreground dispatch hands it to the top activity if that activity
         // enabled it (OnPause, OnNewIntent with ActionTagDiscovered and ExtraTag, OnResume).
         public static void DeliverNfc(byte[] id)

@@ -59,7 +59,7 @@ namespace Android.Locations
 
         public bool IsProviderEnabled(string provider)
         {
-            return AllProviders.Contains(provider);
+            return Phone.LocationOn && AllProviders.Contains(provider);
         }
 
         // the device's last position, or null before it has one
@@ -67,7 +67,7 @@ namespace Android.Locations
         {
             var lat = Phone.Latitude;
             var lng = Phone.Longitude;
-            if (lat == null || lng == null)
+            if (lat == null || lng == null || !Phone.LocationOn)
             {
                 return null;
             }
@@ -99,6 +99,10 @@ namespace Android.Locations
 
         void OnPhoneLocation(double lat, double lng)
         {
+            if (!Phone.LocationOn)
+            {
+                return;
+            }
             (string Provider, ILocationListener Listener)[] now;
             lock (listeners)
             {

@@ -102,7 +102,8 @@ namespace Android.OS
 
     public static class Build
     {
-        public static string Manufacturer { get { return "Google"; } }
+        // a Samsung phone: its launcher takes the badge broadcast (BADGE_COUNT_UPDATE)
+        public static string Manufacturer { get { return "samsung"; } }
         public static string Model { get { return "Stand-in Phone"; } }
 
         public static class VERSION

@@ -279,7 +279,7 @@ namespace TalreVio.Server
         }
 
         // Mobile/Flow/FlowHistory.aspx?NO_COMP&CommentID[&Type=1] -> Type=1: the steps of the flow, each passed, at hand
-        // (with who is to act) or to come; otherwise every action taken on the document.
+        // (with who is to act) or to come; otherwise every action taken on the document, its signature and attachment.
         public static async Task FlowHistoryPage(HttpContext ctx, Db db, string baseUrl)
         {
             var q = ctx.Request.Query.ToDictionary(p => p.Key, p => p.Value.ToString(), StringComparer.OrdinalIgnoreCase);
@@ -306,12 +306,12 @@ namespace TalreVio.Server
                 else if (w != null)
                 {
                     page.Append("<table border=\"1\">\n<tr><th>時間</th><th>關卡</th><th>人員</th><th>動作</th><th>意見</th></tr>\n");
-                    foreach (Row h in db.Query("SELECT h.*, IFNULL(u.USERNAME,h.USERID) AS Who FROM WFHistory h LEFT JOIN USERS u ON u.USERID=h.USERID "
-                        + "WHERE h.CommentID=@0 ORDER BY h.rowid", w["id"]))
+                    foreach (Row h in db.Query("SELECT h.*, IFNULL(u.USERNAME,h.USERID) AS Who, f.FileName FROM WFHistory h LEFT JOIN USERS u ON u.USERID=h.USERID "
+                        + "LEFT JOIN SY0_UploadFile f ON f.GUID=h.FilePath WHERE h.CommentID=@0 ORDER BY h.rowid", w["id"]))
                     {
                         page.Append("<tr>").Append(string.Concat(new[] { "DT_ACT", "SeqName", "Who", "Action", "Memo" }.Select(k => "<td>" + Html(h.Text(k)) + "</td>")))
                             .Append(string.IsNullOrEmpty(h.Text("Signature")) ? string.Empty : "<td>簽名</td>")
-                            .Append(string.IsNullOrEmpty(h.Text("FilePath")) ? string.Empty : "<td>附件</td>").Append("</tr>\n");
+                            .Append(string.IsNullOrEmpty(h.Text("FilePath")) ? string.Empty : "<td>附件：" + Html(h.Text("FileName") ?? h.Text("FilePath")) + "</td>").Append("</tr>\n");
                     }
                     page.Append("</table>\n");
                 }
