@@ -69,6 +69,7 @@ namespace Tests
             Assert.Contains("廚房水管漏水 44", list);
             Assert.DoesNotContain("伺服器改過", list);
             Assert.Contains("儲存成功", run.After("tap 確定", 0));
+            Assert.True(run.After("tap btnSubmit").Contains("ImageView src=bitmap"), run.Report());
             Assert.Contains("儲存成功", run.After("tap 確定", 2));
             Assert.Equal("00", Scalar(server, "SELECT COUNT(*) FROM ST1_REPAIR WHERE GN_DESC LIKE '離線%'")
                 + Scalar(server, "SELECT COUNT(*) FROM ST1_PATROL WHERE GN_DESC='離線巡檢'"));

@@ -144,6 +144,11 @@ namespace DeviceStandIn
             {
                 sb.Append(" bg=").Append(ImageName(view));
             }
+            // a font of the app's assets (e.g. a barcode font)
+            if (view is TextView shown && shown.Typeface != null && shown.Typeface.ToString().StartsWith("asset:"))
+            {
+                sb.Append(" font=").Append(System.IO.Path.GetFileName(shown.Typeface.ToString()));
+            }
             if (view is CheckBox check)
             {
                 sb.Append(check.Checked ? " [x]" : " [ ]");
