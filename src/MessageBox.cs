@@ -86,6 +86,8 @@ namespace TalreVio
 
 		public static void OpenProgress(Context ctx, string title = null, string message = null)
 		{
+			// One progress dialog at a time: one still open would otherwise be lost and never closed.
+			CloseProgress();
 			if (title == null)
 			{
 				title = string.Empty;
