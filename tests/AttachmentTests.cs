@@ -178,7 +178,7 @@ namespace Tests
                 Picture(Path.Combine(download, "site.png"), 200, 100);
 
                 var run = server.Device(Manager + OpenPatrols + "tap " + SeededDesc + "\ntap 巡檢表\nfile " + Path.Combine(download, "checklist.txt") + "\n"
-                    + "tap 其他附件\ntap Download\ntap report.pdf\ntap checklist.txt\ntap site.png\ntap button1\n"
+                    + "tap 其他附件\ntap Download\ntap report.pdf\ntap checklist.txt\ntap site.png\ntap button1\nwait 2000\n"
                     + "long report.pdf\ntap report.pdf\ntap site.png\ntap btnDelete\ntap 確定\ntap btnClose\ntap btnSave\ntap 確定\nquit\n", a);
                 Ok(run);
                 Assert.Contains("?? waiting for file", run.After("tap 巡檢表"));
@@ -186,7 +186,7 @@ namespace Tests
                 // no files yet: the phone's storage at once
                 Assert.Contains("-- dialog FileUploadDialog", run.After("tap 其他附件"));
                 Assert.Equal(new[] { "checklist.txt", "report.pdf", "site.png" }, Rows(run.After("tap Download")));
-                Assert.Equal(new[] { "checklist.txt", "report.pdf", "site.png" }, Rows(run.After("tap button1")));
+                Assert.Equal(new[] { "checklist.txt", "report.pdf", "site.png" }, Rows(run.After("wait", 1)));
                 Assert.Contains("** open: file://" + Path.Combine(download, "report.pdf") + " application/pdf", run.After("long report.pdf"));
                 Assert.Contains("確定要刪除選取的檔案嗎？", run.After("tap btnDelete"));
                 Assert.Equal(new[] { "checklist.txt" }, Rows(run.After("tap 確定", 0)));
