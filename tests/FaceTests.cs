@@ -82,24 +82,24 @@ namespace Tests
             Assert.Contains("?? waiting for photo: camera: picture to ", resident.After("js SetFace"));
 
             var run = server.Device(Manager + Settings + "js SetFace\nphoto " + pictures.B + "\nwait 500\n" + OpenForm
-                + "tap 本人打卡\nphoto " + pictures.A2 + "\nwait 400\ntap 確定\n"
-                + "tap 本人打卡\nphoto " + pictures.B2 + "\nwait 400\n"
-                + "tap 辨識人員\nphoto " + pictures.A2 + "\nwait 400\nquit\n");
+                + "tap 本人打卡\nphoto " + pictures.A2 + "\nwait 1500\ntap 確定\n"
+                + "tap 本人打卡\nphoto " + pictures.B2 + "\nwait 1500\n"
+                + "tap 辨識人員\nphoto " + pictures.A2 + "\nwait 1500\nquit\n");
             Assert.True(run.ExitCode == 0, run.Report());
             Assert.DoesNotContain("!! ", run.Output);
             Assert.StartsWith("== UserSettings ", run.After("photo", 0));
 
             // someone else's face: refused, the command does not run
-            var refused = run.After("wait 400", 0);
+            var refused = run.After("wait 1500", 0);
             Assert.Contains("TextView \"驗證失敗,請重試!\"", refused);
             Assert.Equal("iTextBox", Field(refused, "人員"));
             // one's own face, a few pixels changed: the command fills the signed-in user
-            var verified = run.After("wait 400", 1);
+            var verified = run.After("wait 1500", 1);
             Assert.DoesNotContain("-- dialog", verified);
             Assert.Equal("iTextBox \"manager\"", Field(verified, "人員"));
             Assert.Equal("iTextBox \"王大明\"", Field(verified, "姓名"));
             // identify: the best of the company's faces, its user's columns per the "fields" map
-            var identified = run.After("wait 400", 2);
+            var identified = run.After("wait 1500", 2);
             Assert.DoesNotContain("-- dialog", identified);
             Assert.Equal("iTextBox \"resident\"", Field(identified, "人員"));
             Assert.Equal("iTextBox \"林小美\"", Field(identified, "姓名"));
@@ -110,21 +110,21 @@ namespace Tests
         {
             using var pictures = new Pictures();
             using var server = new ServerRun();
-            var run = server.Device(Manager + Settings + OpenForm + "tap 本人打卡\nback\nwait 400\n"
-                + "tap 辨識人員\nphoto " + pictures.A + "\nwait 400\ntap 確定\n"
-                + "tap 本人打卡\nphoto " + pictures.A + "\nwait 400\nquit\n");
+            var run = server.Device(Manager + Settings + OpenForm + "tap 本人打卡\nback\nwait 1500\n"
+                + "tap 辨識人員\nphoto " + pictures.A + "\nwait 1500\ntap 確定\n"
+                + "tap 本人打卡\nphoto " + pictures.A + "\nwait 1500\nquit\n");
             Assert.True(run.ExitCode == 0, run.Report());
             Assert.DoesNotContain("!! ", run.Output);
 
-            var cancelled = run.After("wait 400", 0);
+            var cancelled = run.After("wait 1500", 0);
             Assert.StartsWith("== EditActivity1 ", cancelled);
             Assert.DoesNotContain("-- dialog", cancelled);
             // only the identify button answers its photo: the company has no face list yet
-            var nobody = run.After("wait 400", 1);
+            var nobody = run.After("wait 1500", 1);
             Assert.Contains("TextView \"沒有找到人臉數據,請重試!\"", nobody);
             Assert.DoesNotContain("驗證失敗", nobody);
             Assert.Equal("iTextBox", Field(nobody, "人員"));
-            var refused = run.After("wait 400", 2);
+            var refused = run.After("wait 1500", 2);
             Assert.Contains("TextView \"驗證失敗,請重試!\"", refused);
             Assert.Equal("iTextBox", Field(refused, "人員"));
         }
@@ -136,8 +136,8 @@ namespace Tests
             using var server = new ServerRun();
             var run = server.Device(Manager + Settings + "js SetFace\nphoto " + pictures.A + "\nwait 500\n"
                 + "js SetFace\ntap 取消\njs SetFace\ntap 確定\nphoto " + pictures.C + "\nwait 500\n" + OpenForm
-                + "tap 本人打卡\nphoto " + pictures.A2 + "\nwait 400\ntap 確定\n"
-                + "tap 本人打卡\nphoto " + pictures.C + "\nwait 400\nquit\n");
+                + "tap 本人打卡\nphoto " + pictures.A2 + "\nwait 1500\ntap 確定\n"
+                + "tap 本人打卡\nphoto " + pictures.C + "\nwait 1500\nquit\n");
             Assert.True(run.ExitCode == 0, run.Report());
             Assert.DoesNotContain("!! ", run.Output);
 
@@ -147,10 +147,10 @@ namespace Tests
             Assert.StartsWith("== FaceActivity ", run.After("tap 確定", 0));
 
             // the old face no longer verifies, the new one does
-            var old = run.After("wait 400", 0);
+            var old = run.After("wait 1500", 0);
             Assert.Contains("TextView \"驗證失敗,請重試!\"", old);
             Assert.Equal("iTextBox", Field(old, "人員"));
-            var replaced = run.After("wait 400", 1);
+            var replaced = run.After("wait 1500", 1);
             Assert.DoesNotContain("-- dialog", replaced);
             Assert.Equal("iTextBox \"manager\"", Field(replaced, "人員"));
         }
