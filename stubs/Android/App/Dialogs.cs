@@ -137,6 +137,12 @@ namespace Android.App
 
         public void Dismiss()
         {
+            // as on Android: called off the main thread, the dismissal is posted to it
+            if (!Phone.IsMainThread)
+            {
+                Phone.Post(Dismiss);
+                return;
+            }
             if (!_shown)
                 return;
             _shown = false;
