@@ -80,6 +80,11 @@ namespace Tests
                 Assert.Equal("iCustSelector \"K003 陳大同\"", Field(picked, "住戶"));
                 Assert.Contains("TextView \"0933222444\"", picked);
 
+                // the type sets the fee, then the amount follows from the count and that fee
+                var chilled = run.After("tap 冷藏");
+                Assert.Equal("iNumberField \"30\"", Field(chilled, "單件費"));
+                Assert.Equal("iNumberField \"90\"", Field(chilled, "代收金額"));
+
                 // the shelves of the chosen type; a search that finds nothing leaves only the blank row
                 Assert.Equal(new[] { "", "冰箱 C01", "冰箱 C02" }, Rows(Dialog(run.After("tap 儲位"))));
                 Assert.Equal(new[] { "" }, Rows(Dialog(run.After("tap textView1", 0))));

@@ -596,8 +596,8 @@ WHERE ProID = 'P_REPAIR_CHART' AND PageID = 'Chart';
 
 -- Parcels: a form with a field of each control type (issue 7) ---------------------------------------------
 -- 包裹登記 (P_PARCEL, Single, ST1_PARCEL): household (CustSelector) -> its phone (Phone, Sql default); type
--- (ComboBox) -> fee and shelf (Selector of the type, 10 a page); count x fee -> amount (read-only, Sql default
--- with #n); tracking number checked 'Unique' by Handler/Verify.aspx, read-only once saved; picked (CheckBox)
+-- (ComboBox) -> fee, shelf (Selector of the type, 10 a page) and amount; count x fee -> amount (read-only, Sql
+-- default with #n); tracking number checked 'Unique' by Handler/Verify.aspx, read-only once saved; picked (CheckBox)
 -- -> pick time (DateText) and a runsql message; handler (UserSelector); buttons: UrlButton, SqlButton,
 -- CommandButton (checksql, changefields, share), CommandButton (openprogram P_REPAIR from the arrival day), Special.
 -- Buttons are virtual fields. CO1_CUST.GN_TEL: a household's phone.
@@ -658,7 +658,7 @@ INSERT INTO Mobile_FieldSettings (ProID, PageID, Field, Name, ControlType, SortN
      'SELECT GN_TEL FROM CO1_CUST WHERE NO_COMP=''@@NO_COMP#s@@'' AND NO_CUST=''@@NO_CUST#r@@''', NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL),
     ('P_PARCEL', 'Head', 'GN_NAME', '收件人', 'TextBox', 4, '0', '1', '0', '1', '0', NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL),
     ('P_PARCEL', 'Head', 'NO_TRACK', '追蹤號', 'TextBox', 5, '0', '0', '1', '1', '0', NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, '2', NULL, NULL, 'Unique', NULL, NULL),
-    ('P_PARCEL', 'Head', 'NO_TYPE', '類型', 'ComboBox', 6, '0', '0', '1', '1', '0', NULL, NULL, 'NO_TYPE', 'NM_TYPE', 'ST1_PARCELTYPE', NULL, 'QT_FEE,NO_SHELF', NULL, NULL, NULL, NULL, NULL, NULL, NULL),
+    ('P_PARCEL', 'Head', 'NO_TYPE', '類型', 'ComboBox', 6, '0', '0', '1', '1', '0', NULL, NULL, 'NO_TYPE', 'NM_TYPE', 'ST1_PARCELTYPE', NULL, 'QT_FEE,NO_SHELF,QT_AMT', NULL, NULL, NULL, NULL, NULL, NULL, NULL),
     ('P_PARCEL', 'Head', 'NO_SHELF', '儲位', 'Selector', 7, '0', '1', '1', '1', '0', NULL, NULL, 'NO_SHELF', 'NM_SHELF', 'ST1_SHELF',
      'SELECT NO_SHELF, NM_SHELF FROM ST1_SHELF WHERE NO_COMP=''@@NO_COMP#s@@'' AND NO_TYPE=''@@NO_TYPE#e@@'' ORDER BY NO_SHELF', NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL),
     ('P_PARCEL', 'Head', 'QT_COUNT', '件數', 'NumberField', 8, '0', '0', '1', '1', '0', NULL, '1', NULL, NULL, NULL, NULL, 'QT_AMT', NULL, NULL, NULL, NULL, NULL, NULL, NULL),
