@@ -18,7 +18,8 @@ namespace Android.Host
         static readonly object _gate = new object();
         static readonly Queue<Action> _queue = new Queue<Action>();
         static int _mainThreadId = -1;
-        static int _working, _sleeping;
+        static int _working, _sleeping, _async;
+        static readonly LooperContext _context = new LooperContext();
 
         #region main looper
 
@@ -41,6 +42,7 @@ namespace Android.Host
         public static bool RunUntilIdle(int timeoutMs = 30000)
         {
             _mainThreadId = System.Environment.CurrentManagedThreadId;
+            SynchronizationContext.SetSynchronizationContext(_context);
             var clock = System.Diagnostics.Stopwatch.StartNew();
             long idleSince = -1;
             while (clock.ElapsedMilliseconds <= timeoutMs)
@@ -51,7 +53,7 @@ namespace Android.Host
                 {
                     if (_queue.Count > 0)
                         next = _queue.Dequeue();
-                    busy = _working - _sleeping > 0;
+                    busy = _working - _sleeping > 0 || _async > 0 && Pending == null;
                 }
                 if (next != null)
                 {
@@ -92,6 +94,43 @@ namespace Android.Host
         public static void EndSleep()
         {
             lock (_gate) _sleeping--;
+        }
+
+        // The main looper's context, as on Android: an await begun on the main thread resumes there, and an
+        // async void begun there is work until it ends, unless it waits for the person (a pending request).
+        sealed class LooperContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                Phone.Post(() => d(state));
+            }
+
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                if (IsMainThread)
+                {
+                    d(state);
+                    return;
+                }
+                using var done = new ManualResetEventSlim();
+                Phone.Post(() => { try { d(state); } finally { done.Set(); } });
+                done.Wait();
+            }
+
+            public override SynchronizationContext CreateCopy()
+            {
+                return this;
+            }
+
+            public override void OperationStarted()
+            {
+                lock (_gate) _async++;
+            }
+
+            public override void OperationCompleted()
+            {
+                lock (_gate) { _async = Math.Max(0, _async - 1); Monitor.PulseAll(_gate); }
+            }
         }
 
         static void Run(Action action)
@@ -137,7 +176,7 @@ namespace Android.Host
         public static void Start()
         {
             _mainThreadId = System.Environment.CurrentManagedThreadId;
-            lock (_gate) _queue.Clear();
+            lock (_gate) { _queue.Clear(); _async = 0; }
             Stack.Clear();
             _dialogs.Clear();
             _popup = null;
@@ -213,7 +252,7 @@ namespace Android.Host
         // JavaSystem.Exit: the process ends; the activity stack, windows and queued work are gone.
         internal static void Exit(int code)
         {
-            lock (_gate) _queue.Clear();
+            lock (_gate) { _queue.Clear(); _async = 0; }
             Stack.Clear();
             _dialogs.Clear();
             _popup = null;
