@@ -105,23 +105,6 @@ namespace Android.Host
                 Phone.Post(() => d(state));
             }
 
-            public override void Send(SendOrPostCallback d, object state)
-            {
-                if (IsMainThread)
-                {
-                    d(state);
-                    return;
-                }
-                using var done = new ManualResetEventSlim();
-                Phone.Post(() => { try { d(state); } finally { done.Set(); } });
-                done.Wait();
-            }
-
-            public override SynchronizationContext CreateCopy()
-            {
-                return this;
-            }
-
             public override void OperationStarted()
             {
                 lock (_gate) _async++;
