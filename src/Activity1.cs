@@ -112,9 +112,8 @@ namespace TalreVio
                         {
                             SigninBtn_Click(null, null);
                         }
-                        else
+                        else if (Login(userid, password))
                         {
-                            Login(userid, password);
                             StartMain();
                         }
                     });
@@ -226,6 +225,21 @@ namespace TalreVio
             return value == null ? null : value.Replace("'", "''");
         }
 
+        /// <summary>
+        /// 帳號紀錄與使用者資訊的密碼加密保存，如同伺服器保存密碼；先前存的明文照原樣讀回
+        /// </summary>
+        internal static string SavedPassword(string saved)
+        {
+            try
+            {
+                return Common.Decrypt(saved, "ENCRYPTION_KEY_PLACEHOLDER");
+            }
+            catch
+            {
+                return saved;
+            }
+        }
+
         private void StartMain()
         {
             this.StartActivity(new Intent(this, typeof(MenuGrid)));
@@ -242,7 +256,7 @@ namespace TalreVio
                 foreach (string u in strr.Split('|'))
                 {
                     string[] us = u.Split('$');
-                    userids.Add(us[0]); passwords.Add(us[1]);
+                    userids.Add(us[0]); passwords.Add(SavedPassword(us[1]));
                 }
             }
             int index = userids.IndexOf(userid);
@@ -270,7 +284,7 @@ namespace TalreVio
             List<string> str = new List<string>();
             for (int i = 0; i < userids.Count; i++)
             {
-                str.Add(userids[i] + "$" + passwords[i]);
+                str.Add(userids[i] + "$" + Common.Encrypt(passwords[i], "ENCRYPTION_KEY_PLACEHOLDER"));
             }
 
             Settings.SetXml("Accounts", string.Join("|", str));
@@ -286,7 +300,7 @@ namespace TalreVio
                 foreach (string u in strr.Split('|'))
                 {
                     string[] us = u.Split('$');
-                    userids.Add(us[0]); passwords.Add(us[1]);
+                    userids.Add(us[0]); passwords.Add(SavedPassword(us[1]));
                 }
             }
             if (userids.Count == 0)

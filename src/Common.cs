@@ -119,7 +119,7 @@ namespace TalreVio
 			}
 			else
 			{
-				_PerRow = DBHelper.GetDataList("select * from fn_getUserProPermissions('{0}','{1}')", Common.UD.NO_USER, Proid)[0];
+				_PerRow = DBHelper.GetDataList("select * from fn_getUserProPermissions('{0}','{1}')", Common.UD.NO_USER.Replace("'", "''"), Proid)[0];
 			}
 				
 			AllowAdd = (_PerRow["YN_ADD"] == "Y");

@@ -15,7 +15,7 @@ namespace TalreVio
             var refreshedToken = FirebaseInstanceId.Instance.Token;
             Android.Util.Log.Debug("FcmDService", "Refreshed token: " + refreshedToken);
             if (Common.UD != null && !String.IsNullOrWhiteSpace(Common.UD.NO_USER))
-                DBHelper.ExecuteSql("UPDATE USERS SET REGID='{1}' WHERE USERID='{0}'", Common.UD.NO_USER, refreshedToken);
+                HttpRequest.ExecuteCommand("UPDATE USERS SET REGID=@p2 WHERE USERID=@p1", new[] { Common.UD.NO_USER, refreshedToken });
         }
 
         public override void OnCreate()

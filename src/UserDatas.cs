@@ -33,7 +33,7 @@ namespace TalreVio
         public void Save()
         {
             var dic = GetDic();
-            dic.Add("Password", Password);
+            dic.Add("Password", Common.Encrypt(Password, "ENCRYPTION_KEY_PLACEHOLDER"));
             Settings.SetXml("UserDatas_" + Settings.PackageName.Replace(".", "_"), JsonConvert.SerializeObject(dic), true);
         }
 
@@ -67,7 +67,7 @@ namespace TalreVio
                 if (string.IsNullOrWhiteSpace(json)) return false;
 
                 var Datas = JsonConvert.DeserializeObject<Dictionary<string, string>>(json);
-                var chkUserValid = OffLine.Check ? string.Empty : DBHelper.ExecuteScalar("select dbo.fn_ChkUserValid('{0}')", Datas["NO_USER"]);
+                var chkUserValid = OffLine.Check ? string.Empty : DBHelper.ExecuteScalar("select dbo.fn_ChkUserValid('{0}')", Datas["NO_USER"].Replace("'", "''"));
                 if (chkUserValid == "N") return false;
                 Common.UD = new UserDatas()
                 {
@@ -82,7 +82,7 @@ namespace TalreVio
                     NO_HOUSE = Datas["NO_HOUSE"],
                     NO_CUST = Datas["NO_CUST"],
                     NO_NOD = Datas["NO_NOD"],
-                    Password = Datas["Password"]
+                    Password = Activity1.SavedPassword(Datas["Password"])
                 };
                 Common.UD.LoadDatas();
                 return true;
@@ -100,7 +100,7 @@ namespace TalreVio
         {
             Datas = GetDic();
             if (!string.IsNullOrWhiteSpace(FirebaseInstanceId.Instance.Token))
-                DBHelper.ExecuteSql("UPDATE USERS SET REGID='{1}' WHERE USERID='{0}'", Common.UD.NO_USER, FirebaseInstanceId.Instance.Token);
+                HttpRequest.ExecuteCommand("UPDATE USERS SET REGID=@p2 WHERE USERID=@p1", new[] { Common.UD.NO_USER, FirebaseInstanceId.Instance.Token });
         }
 
         /// <summary>

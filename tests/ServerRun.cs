@@ -36,6 +36,16 @@ namespace Tests
             command.ExecuteNonQuery();
         }
 
+        // What the server's data holds now (the first column of the first row).
+        public string Scalar(string sql)
+        {
+            using var connection = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + _Db);
+            connection.Open();
+            using var command = connection.CreateCommand();
+            command.CommandText = sql;
+            return Convert.ToString(command.ExecuteScalar());
+        }
+
         public void Dispose()
         {
             _App.StopAsync().Wait();
