@@ -151,7 +151,7 @@ namespace TalreVio
 			{
 				save.Visibility = ViewStates.Invisible;
 			}
-			else if (!AllowAdd && !AllowUpd)
+			else if (!AllowAdd && (PS.State == DataState.New || !AllowUpd))
 			{
 				save.Visibility = ViewStates.Invisible;
 			}
@@ -207,7 +207,7 @@ namespace TalreVio
 				{
 					save.Visibility = ViewStates.Invisible;
 				}
-				else if (!AllowAdd && !AllowUpd)
+				else if (!AllowAdd && (PS.State == DataState.New || !AllowUpd))
 				{
 					save.Visibility = ViewStates.Invisible;
 				}
@@ -225,7 +225,7 @@ namespace TalreVio
 				{
 					save.Visibility = ViewStates.Invisible;
 				}
-				else if (!AllowBodyAdd && !AllowBodyUpd)
+				else if (!AllowBodyAdd && (PS.State == DataState.New || !AllowBodyUpd))
 				{
 					save.Visibility = ViewStates.Invisible;
 				}
@@ -239,7 +239,7 @@ namespace TalreVio
 
 			}
 
-			if (!PS.PageSetting.Permission.AllowEdit)
+			if (PS.State == DataState.Edit && !PS.PageSetting.Permission.AllowEdit)
 			{
 				save.Visibility = ViewStates.Invisible;
 			}
@@ -270,7 +270,7 @@ namespace TalreVio
 			{
 				Context = c;
 				Controls.Clear();
-				if (locationManager != null) locationManager.Dispose();
+				if (locationManager != null) { locationManager.RemoveUpdates(this); locationManager.Dispose(); }
 				locationManager = null;
 			}
 			//檢查android 6.0 權限

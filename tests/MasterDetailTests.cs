@@ -157,6 +157,25 @@ namespace Tests
         }
 
         [Fact]
+        public void ANewLineIsSavedByTheAddRight_NotTheChangeRight_NorThePagesEditRight()
+        {
+            using var server = new ServerRun();
+            // 派工作業: the head's rights, change but not add; 派工單's lines: the page allows new and delete, not edit
+            server.Sql("UPDATE Mobile_Permission SET YN_ADD='N' WHERE USERID='manager' AND ProID='P_DISPATCH2'");
+            server.Sql("UPDATE Mobile_PageSettings SET Permission='1,3' WHERE ProID='P_DISPATCH' AND PageID='Body'");
+            var run = server.Device(Manager + Work + "tap 派工作業\ntap \"大門門鎖故障 45\"\ntap 新增明細\nback\nback\nback\nwait 3000\n"
+                + "tap 派工單\ntap \"大門門鎖故障 45\"\ntap btnLink\ntap btnAdd\nquit\n");
+            Assert.True(run.ExitCode == 0, run.Report());
+
+            var noAdd = run.After("tap 新增明細");
+            Assert.StartsWith("== EditActivity2 ", noAdd);
+            Assert.DoesNotContain("#btnSave", noAdd);
+            var noEdit = run.After("tap btnAdd");
+            Assert.StartsWith("== EditActivity2 ", noEdit);
+            Assert.Contains("#btnSave", noEdit);
+        }
+
+        [Fact]
         public void ReadOnlyKinds_ShowTheHeadAndItsLinesWithNothingToChangeThem()
         {
             using var server = new ServerRun();
