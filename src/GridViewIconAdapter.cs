@@ -162,13 +162,16 @@ namespace TalreVio
                     string countSql = dic["CountSql"];                   
                     if (countSql != string.Empty)
                     {
-                        Corners.Add(new Corner() { 
-                            ProID = dic["MenuID"], 
-                            Data = dic,
-                            Sql = countSql, 
-                            Position = position,
-                            Layout = rl
-                        });
+                        lock (Corners)
+                        {
+                            Corners.Add(new Corner() { 
+                                ProID = dic["MenuID"], 
+                                Data = dic,
+                                Sql = countSql, 
+                                Position = position,
+                                Layout = rl
+                            });
+                        }
                         BuildCorner();
                     }
                 }
@@ -178,32 +181,42 @@ namespace TalreVio
             return rl;
         }
 
+        // Corners is shared by GetView (UI thread) and the counting thread, both under its lock; the thread
+        // ends, clearing _t, only under that lock, so a corner added meanwhile starts a new one.
         void BuildCorner()
         {
             if (Corners.Count == 0 || OffLine.Check)
                 return;
-            if (_t == null || !_t.IsAlive)
-                _t=Common.Thread(() =>
-                {
-                    while (Corners.Count > 0)
+            lock (Corners)
+            {
+                if (_t == null || !_t.IsAlive)
+                    _t=Common.Thread(() =>
                     {
-                        var item = Corners[0];
-                        try
-                        {    
-                            var sql1 = ProgramSettings.FormatFieldSign(item.Sql);
-                            string retCount=sql1.Trim().ToLower().StartsWith("http") ? HttpRequest.Request(sql1) : DBHelper.ExecuteScalar(sql1, item.ProID);
-                            int count = 0;
-                            int.TryParse(retCount, out count);
-                            item.Data["Count"] = count.ToString();                            
-                            handler.Post(() =>
+                        while (true)
+                        {
+                            Corner item;
+                            lock (Corners)
                             {
-                                CreateTxtCount(item.Position, item.Layout, count);
-                            });
-                        }
-                        catch { Console.WriteLine("CountSql Error:" + item.Sql); }
-                        Corners.Remove(item);                        
-                    }                    
-                });
+                                if (Corners.Count == 0) { _t = null; return; }
+                                item = Corners[0];
+                            }
+                            try
+                            {    
+                                var sql1 = ProgramSettings.FormatFieldSign(item.Sql);
+                                string retCount=sql1.Trim().ToLower().StartsWith("http") ? HttpRequest.Request(sql1) : DBHelper.ExecuteScalar(sql1, item.ProID);
+                                int count = 0;
+                                int.TryParse(retCount, out count);
+                                item.Data["Count"] = count.ToString();                            
+                                handler.Post(() =>
+                                {
+                                    CreateTxtCount(item.Position, item.Layout, count);
+                                });
+                            }
+                            catch { Console.WriteLine("CountSql Error:" + item.Sql); }
+                            lock (Corners) { Corners.Remove(item); }
+                        }                    
+                    });
+            }
         }      
 
         public class Corner
@@ -267,7 +280,8 @@ namespace TalreVio
                     var countSql = dt1["CountSql"];
                     Common.ThreadPool(() =>
                     {
-                        var retCount =DBHelper.ExecuteScalar(ProgramSettings.FormatFieldSign(countSql), dt1["MenuID"]);
+                        var sql1 = ProgramSettings.FormatFieldSign(countSql);
+                        var retCount = sql1.Trim().ToLower().StartsWith("http") ? HttpRequest.Request(sql1) : DBHelper.ExecuteScalar(sql1, dt1["MenuID"]);
                         int count = 0;
                         int.TryParse(retCount, out count);
                         dt1["Count"] = count.ToString();

@@ -105,9 +105,10 @@ namespace TalreVio
                     if (commonMenu != string.Empty)
                     {
                         // Common-menu tiles are inserted in query order at the front, pushing the
-                        // root menu right, once BuildMenu (on its own thread) has built the menu.
+                        // root menu right, once BuildMenu (on its own thread) has built the menu;
+                        // on the UI thread, where the grid reads the list.
                         for (int i = 0; _gridAdapter1 == null && i < 300; i++) { System.Threading.Thread.Sleep(100); }
-                        int pos = 0;
+                        var tiles = new List<Dictionary<string, string>>();
                         foreach (var d in DBHelper.GetDataList(string.Format("SELECT ProID,ProName,ProType,Icon FROM dbo.Mobile_ProgramSettings WHERE ProID IN ('{0}')", string.Join("','", SqlText(commonMenu).Split('|')))))
                         {
                             var d2 = new Dictionary<string, string>();
@@ -117,9 +118,9 @@ namespace TalreVio
                             d2["Count"] = "0";
                             d2["Icon"] = d["Icon"];
                             d2["BackgroundColor"] = "80,200,36,72";
-                            _mainDatas.Insert(pos++, d2);
+                            tiles.Add(d2);
                         }
-                        handler.Post(() => { _gridAdapter1.NotifyDataSetChanged(); });
+                        handler.Post(() => { _mainDatas.InsertRange(0, tiles); _gridAdapter1.NotifyDataSetChanged(); });
                     }
                     _ADList = DBHelper.GetDataList("EXEC SP_ShowAD '{0}'", SqlText(Common.UD.NO_COMP));
                     // When banners exist, the logo is never loaded; images are shown after every
@@ -170,7 +171,7 @@ namespace TalreVio
                 FindViewById<Button>(Resource.Id.btnMenu).Click += btnMenu_Click;
                 BuildMenu();
                 // Polling runs on its own thread for as long as the server keeps returning a
-                // positive interval.
+                // positive interval and the menu is open.
                 Common.Thread(IntervalCheck);
             }
             catch (Exception ex)
@@ -615,7 +616,13 @@ namespace TalreVio
             {
                 if (HttpRequest.IsRoadFlow)
                 {
-                   if(RoadFlowActivity.FlowCount() > 0) { InsertFlowIcon(); }
+                   // Waits for BuildMenu's adapter, as below, and then shows the tile.
+                   if(RoadFlowActivity.FlowCount() > 0)
+                   {
+                       for (int i = 0; _gridAdapter1 == null && i < 300; i++) { System.Threading.Thread.Sleep(100); }
+                       InsertFlowIcon();
+                       handler.Post(() => _gridAdapter1.NotifyDataSetChanged());
+                   }
                 }
                 else
                 {
@@ -666,10 +673,10 @@ namespace TalreVio
         public void IntervalCheck()
         {
             if (OffLine.Check) { return; }
-            // The online state is read once; the loop ends only when the server sends no positive
-            // interval, or throws before sending one.
+            // The online state is read once; the loop ends when the server sends no positive
+            // interval, throws before sending one, or the menu is closed.
             var oriOnline = Common.IsOnline;
-            while (oriOnline)
+            while (oriOnline && !IsFinishing && !IsDestroyed)
             {
                 Dictionary<string, string> dic = null;
                 try

@@ -72,7 +72,7 @@ namespace TalreVio
 			{
 				msg = (msg??string.Empty) + ex.ToString();
 				Log.Error(title, msg);
-				StreamWriter file = new StreamWriter(Settings.FilePath(context, null, "error.txt"));
+				StreamWriter file = new StreamWriter(Settings.FilePath(context, null, "error.txt"), true);
 				file.Write(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss  :") + msg);
 				file.WriteLine();
 				file.WriteLine();

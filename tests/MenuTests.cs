@@ -3,6 +3,10 @@
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Xunit;
 
 namespace Tests
@@ -154,6 +158,42 @@ namespace Tests
 
             Assert.Contains("此帳號已在其他裝置登入，請重新登入", run.After("tap 工務管理", 1));
             Assert.StartsWith("== Activity1 ", run.After("tap 確定"));
+        }
+
+        [Fact]
+        public void EveryErrorIsKeptInTheErrorLog_NotOnlyTheLast()
+        {
+            using var server = new ServerRun();
+            // two tiles whose colour lacks its alpha part cannot be drawn
+            server.Sql("UPDATE Mobile_Menu SET BackgroundColor='200,36,72' WHERE MenuID IN ('G_WORK','G_REPORT')");
+            string data = Path.Combine(Path.GetTempPath(), "talrevio-j3-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                server.Device(Manager + "quit\n", data);
+                var log = File.ReadAllText(Path.Combine(data, "sdcard", "data", "com.talrevio.app", "error.txt"));
+                Assert.True(Count(log, "IndexOutOfRangeException") >= 2, log);
+            }
+            finally
+            {
+                Directory.Delete(data, true);
+            }
+        }
+
+        [Fact]
+        public void ABadgeCountedAtAWebAddressIsAskedThereAgainOnReturn()
+        {
+            using var server = new ServerRun();
+            // a web service that counts 5
+            var builder = WebApplication.CreateSlimBuilder();
+            builder.WebHost.ConfigureKestrel(k => k.Listen(System.Net.IPAddress.Loopback, 0));
+            using var counter = builder.Build();
+            counter.Run(ctx => ctx.Response.WriteAsync("5"));
+            counter.Start();
+            server.Sql("UPDATE Mobile_Menu SET Count=NULL, CountSql='" + TalreVio.Server.Program.Address(counter) + "count' WHERE MenuID='G_WORK'");
+
+            var run = server.Device(Manager + "tap 工務管理\ntap btnReturn\nquit\n");
+            Assert.Contains("- [2] 工務管理 | 5\n", run.After("tap \"C01"));
+            Assert.Contains("- [2] 工務管理 | 5\n", run.After("tap btnReturn"));
         }
 
         [Fact]
