@@ -147,6 +147,7 @@ namespace TalreVio
             catch (Exception ex)
             {
                 Android.Util.Log.Error("Chart LineView Error:", ex.ToString());
+                MessageBox.Show(this, "Error", ex.Message);
             }
         }
     }

@@ -327,8 +327,16 @@ namespace TalreVio
                 }
                 else
                 {
-                    fs.Parent.ChangeAutoID(dic, "Body");
-                    msg = HttpRequest.UpdateDatas(fs.Parent.ProID, "Body", dic);
+                    // 取號失敗或請求沒有回覆時不是新增成功：顯示原因
+                    try
+                    {
+                        fs.Parent.ChangeAutoID(dic, "Body");
+                        msg = HttpRequest.UpdateDatas(fs.Parent.ProID, "Body", dic) ?? Common.CurrentActivity.GetString(Resource.String.OMG);
+                    }
+                    catch (Exception ex)
+                    {
+                        msg = ex.Message;
+                    }
                 }
                 if (!hasResult) return;
                 var con = ((Android.Views.View)fs.Control).Context;

@@ -170,12 +170,16 @@ namespace TalreVio
                     });
                 }
 
-                Datas.Clear();
-                foreach (Dictionary<string, string> d in list)
+                // 清單由 UI 執行緒重填，與讀取它的 adapter 同一執行緒
+                handler.Post(() =>
                 {
-                    Datas.Add(d);
-                }
-                handler.Post(() => { ReBind(); });
+                    Datas.Clear();
+                    foreach (Dictionary<string, string> d in list)
+                    {
+                        Datas.Add(d);
+                    }
+                    ReBind();
+                });
 
                 MessageBox.CloseProgress();
             });

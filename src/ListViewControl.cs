@@ -116,7 +116,7 @@ namespace TalreVio
 			}
 
 			e.View.SetBackgroundColor(Color.Argb(255, 240, 207, 158));
-			if (_preView != null)
+			if (_preView != null && _preView != e.View)
 				_preView.SetBackgroundResource(0);
 
 			_preView = e.View;

@@ -175,9 +175,7 @@ WHERE f.ProID='{0}' ORDER BY f.SortNo", QuoteSqlValue(ProID), Settings.Language)
 				} else {
 					_Fields.Remove("Head");
 				}
-				// The new set is stored under the current PageID but only the "Head" entry is
-				// removed, so with any other PageID an existing key makes Add throw.
-				_Fields.Add(this.PageID, value);
+				_Fields.Add("Head", value);
 			}
 		}
 		public ProgramSettings()
@@ -389,15 +387,20 @@ WHERE f.ProID='{0}' ORDER BY f.SortNo", QuoteSqlValue(ProID), Settings.Language)
 		private void _SaveDatas(Context context, Action act = null,bool showSuccess=true) {
 			var jsonDatas = GetFormDatas();
 			// __RowState tells the receiver whether to insert or update. The auto number is
-			// requested only online, just before an insert is sent.
+			// requested only online, just before an insert is sent; a number that cannot be had, or
+			// a request left without reply, fails the save with its message.
 			jsonDatas["__RowState"] = State == DataState.Insert ? "ins" : "upd";
 			string msg = string.Empty;
 			if (OffLine.Check) {
 				msg=OffLine.SaveDatas(jsonDatas);
 			}else{
-				if (State == DataState.Insert)
-					ChangeAutoID(jsonDatas);
-				msg = HttpRequest.UpdateDatas(ProID, PageID, jsonDatas);
+				try {
+					if (State == DataState.Insert)
+						ChangeAutoID(jsonDatas);
+					msg = HttpRequest.UpdateDatas(ProID, PageID, jsonDatas) ?? context.GetString(Resource.String.OMG);
+				} catch (Exception ex) {
+					msg = ex.Message;
+				}
 			}
 			if (string.IsNullOrWhiteSpace(msg)) {
 				if(showSuccess)
@@ -436,7 +439,7 @@ WHERE f.ProID='{0}' ORDER BY f.SortNo", QuoteSqlValue(ProID), Settings.Language)
 		private void _DeleteDatas(Context context) {
 			var jsonDatas = GetFormDatas();
 			jsonDatas.Add("__RowState", "del");
-			string msg = OffLine.Check ? OffLine.SaveDatas(jsonDatas) : HttpRequest.UpdateDatas(ProID, PageID, jsonDatas);
+			string msg = OffLine.Check ? OffLine.SaveDatas(jsonDatas) : HttpRequest.UpdateDatas(ProID, PageID, jsonDatas) ?? context.GetString(Resource.String.OMG);
 			if (string.IsNullOrWhiteSpace(msg)) {
 				MessageBox.Toast(context, context.GetString(Resource.String.delete_success), ToastLength.Short);
 			} else {
@@ -501,6 +504,7 @@ WHERE f.ProID='{0}' ORDER BY f.SortNo", QuoteSqlValue(ProID), Settings.Language)
 					}
 					resultAutoID = HttpRequest.GetAutoID(field.Field, tableName, autoIDParas, Convert.ToDateTime(date));
 				}
+				if (string.IsNullOrEmpty(resultAutoID)) throw new Exception(Common.CurrentActivity.GetString(Resource.String.OMG));
 				if (!(datas.ContainsKey(field.Field) && resultAutoID == datas[field.Field])) {
 					datas[field.Field] = resultAutoID;
 					field.Control.Value = resultAutoID;
@@ -508,8 +512,9 @@ WHERE f.ProID='{0}' ORDER BY f.SortNo", QuoteSqlValue(ProID), Settings.Language)
 				}
 				return false;
 			} catch (Exception ex) {
+				// 取不到編號 (日期欄位缺少或無法轉換、取號失敗) 不可存檔：交給呼叫端顯示
 				Console.WriteLine(ex.ToString());
-				return false;
+				throw;
 			}
 		}
 

@@ -157,7 +157,24 @@ namespace TalreVio
 			{
 				if (guid.ToLower().StartsWith("http"))
 				{
-					imageView.SetImageBitmap(Common.GetImageBitmapFromUrl(guid));
+					// 網址的圖片在背景下載，存入快取，不每次重畫都再下載
+					if (this._CacheBitmap.ContainsKey(guid))
+					{
+						imageView.SetImageBitmap(this._CacheBitmap[guid]);
+					}
+					else
+					{
+						Handler handler = new Handler();
+						Common.ThreadPool(() =>
+						{
+							var bm = Common.GetImageBitmapFromUrl(guid);
+							handler.Post(() =>
+							{
+								imageView.SetImageBitmap(bm);
+								this._CacheBitmap[guid] = bm;
+							});
+						});
+					}
 				}
 				else
 				{

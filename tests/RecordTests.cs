@@ -105,7 +105,7 @@ namespace Tests
             // the form no longer asks for the text, the table still does
             server.Sql("UPDATE Mobile_FieldSettings SET IsAllowBlank='1' WHERE ProID='P_REPAIR' AND Field='GN_DESC'");
             var run = server.Device(Manager + OpenRepairs + "tap button3\ntap btnSave\ntap 確定\ntap 確定\n"
-                + "type 說明 地下室積水\ntap btnSave\ntap 確定\nquit\n");
+                + "type 說明 地下室積水\ntap btnSave\ntap 確定\ntap button3\ntype 說明 頂樓漏水\nnet off\ntap btnSave\ntap 確定\nquit\n");
             Assert.True(run.ExitCode == 0, run.Report());
             Assert.DoesNotContain("!! ", run.Output);
 
@@ -118,6 +118,12 @@ namespace Tests
             var saved = run.After("tap 確定", 2);
             Assert.StartsWith("== ListViewActivity1 ", saved);
             Assert.Equal("R" + day + "008 | " + date + " | 地下室積水", Rows(saved)[0]);
+
+            // with no connection neither the number nor the record can be had: the save fails and says why
+            var unsent = run.After("tap 確定", 3);
+            Assert.StartsWith("== EditActivity1 ", unsent);
+            Assert.Contains("TextView \"儲存失敗:", unsent);
+            Assert.DoesNotContain("儲存成功", unsent);
         }
 
         [Fact]
