@@ -128,10 +128,14 @@ namespace TalreVio
                 responseSream.Close();
                 handler.SendMessage(new Message() { What = 2 });
             }
-            catch (Exception)
+            catch (Exception e)
             {
-
-                throw;
+                Console.WriteLine(e);
+                handler.Post(() =>
+                {
+                    MessageBox.Toast(context, e.Message);
+                    _id.Cancel();
+                });
             }
         }
     }

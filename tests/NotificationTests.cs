@@ -105,6 +105,12 @@ namespace Tests
                 var current = server.Device("quit\n", data).First;
                 Assert.DoesNotContain("-- dialog", current);
                 Assert.DoesNotContain("** open:", current);
+
+                // a package the server cannot send: the download dialog closes and says why
+                server.Sql("UPDATE Mobile_AppVersion SET VersionName='1.2', GUID='gone'; UPDATE SY0_UploadFile SET GUID='gone' WHERE FileName='TalreVio_1.1.apk'");
+                var failed = server.Device("tap 確定\nquit\n", data).After("tap 確定");
+                Assert.DoesNotContain("開始下載", failed);
+                Assert.Contains("(404) Not Found", failed);
             });
         }
     }
