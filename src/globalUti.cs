@@ -69,23 +69,35 @@ namespace TalreVio
         static void DownLoadFromService(Handler handler,string guid,FileSqlTable fqt, Action<string> success, Action fail)
         {
             if (!Common.IsOnline) return;
-            _Waitting.Add(new FileManage()
+            lock (_Waitting)
             {
-                Handler = handler,
-                Guid = guid,
-                SqlTable = fqt,
-                Success = success,
-                Fail = fail
-            });
-            if (_Thread == null)
-                _Thread = Common.Thread(Down);                        
+                _Waitting.Add(new FileManage()
+                {
+                    Handler = handler,
+                    Guid = guid,
+                    SqlTable = fqt,
+                    Success = success,
+                    Fail = fail
+                });
+                if (_Thread == null)
+                    _Thread = Common.Thread(Down);
+            }
         }
 
         private static void Down()
         {
-            while (_Waitting.Count > 0)
+            while (true)
             {
-                FileManage dl = _Waitting[0];
+                FileManage dl;
+                lock (_Waitting)
+                {
+                    if (_Waitting.Count == 0)
+                    {
+                        _Thread = null;
+                        return;
+                    }
+                    dl = _Waitting[0];
+                }
                 try
                 {
                     string path = Settings.FilePath(dl.SqlTable == FileSqlTable.UploadFile ? "download" : "thumbnail");
@@ -122,7 +134,8 @@ namespace TalreVio
                                 }
                                 else dl.Success(filePath);
                             }
-                        }                            
+                        }
+                        else throw new System.IO.IOException("No data for file " + dl.Guid);
                     }
                     else if (dl.Fail != null)
                     {
@@ -137,10 +150,16 @@ namespace TalreVio
                     }
                 } catch (System.Exception er) {
                     System.Console.WriteLine(er.ToString());
+                    if (dl.Fail != null)
+                    {
+                        if (dl.Handler != null)
+                            dl.Handler.Post(() => dl.Fail());
+                        else dl.Fail();
+                    }
                 }
-                _Waitting.Remove(dl);
+                lock (_Waitting)
+                    _Waitting.Remove(dl);
             }
-            _Thread = null;
         }
 
         private static bool IsInsideFolder(string folder, string filePath)

@@ -87,8 +87,9 @@ namespace Tests
         public void ThePageReachesTheCameraFilesSignatureVideoAndLocation_AndTheAnswersComeBackToIt()
         {
             using var server = new ServerRun();
+            server.Sql("INSERT INTO SY0_UploadFile (GUID, FileName) VALUES ('lost-sign', 'lost.png')");   // its file is gone
             var run = server.Device(Manager + "tap 社區公告\njs Camere \"\"\nback\nback\njs FileUpload \"\" false\nback\n"
-                + "js Signature \"\"\nback\njs Commoncs OpenVideo rtsp://127.0.0.1/notice\nback\n"
+                + "js Signature \"\"\nback\njs Signature lost-sign\nback\nback\njs Commoncs OpenVideo rtsp://127.0.0.1/notice\nback\n"
                 + "js Parameter Location\ngps 25.03 121.56\njs Message 你好\ntap 確定\njs Confirm 確定嗎? doIt\ntap 確定\n"
                 + "js Commoncs ChangeComp \"\"\ntap \"C02 藍天大廈\"\nquit\n");
             Assert.True(run.ExitCode == 0, run.Report());
@@ -97,6 +98,7 @@ namespace Tests
             Assert.StartsWith("== CameraActivity ", run.After("js Camere"));
             Assert.StartsWith("== FileUploadActivity ", run.After("js FileUpload"));
             Assert.Contains("-- dialog", run.After("js Signature"));
+            Assert.Contains("檔案下載失敗或逾時", run.After("js Signature", 1));
             Assert.Contains("SurfaceView video=playing rtsp://127.0.0.1/notice", run.After("js Commoncs OpenVideo"));
             Assert.Contains("js: app_result('Location','25.03,121.56')", run.After("gps"));
             Assert.Contains("TextView \"你好\"", run.After("js Message"));
