@@ -178,11 +178,13 @@ namespace TalreVio
                     string[] split = DocumentsContract.GetDocumentId(uri).Split(':');
                     string type = split[0];
                     if ("primary" == type.ToLower())
-                        return context.GetExternalFilesDir(null) + "/" + split[1];
+                        return Android.OS.Environment.ExternalStorageDirectory + "/" + split[1];
                 }
                 else if ("com.android.providers.downloads.documents" == uri.Authority)
                 {
                     string id = DocumentsContract.GetDocumentId(uri);
+                    if (id.StartsWith("raw:"))
+                        return id.Substring(4);
                     Android.Net.Uri contentUri = ContentUris.WithAppendedId(Android.Net.Uri.Parse("content://downloads/public_downloads"), System.Convert.ToInt64(id));
                     return GetDataColumn(context, contentUri, null, null);
                 }
