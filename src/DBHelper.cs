@@ -46,12 +46,12 @@ namespace TalreVio
         {
             try
             {
-                return JsonConvert.DeserializeObject<List<Dictionary<string, string>>>(json);
+                return JsonConvert.DeserializeObject<List<Dictionary<string, string>>>(json) ?? new List<Dictionary<string, string>>();
             }
             catch
             {
                 Console.WriteLine("转换Json失败:" + json);
-                return null;
+                return new List<Dictionary<string, string>>();
             }
         }
 
@@ -335,6 +335,8 @@ namespace TalreVio
                     }
                     result.Add(dic);
                 }
+                cursor.Close();
+                cursor.Dispose();
                 return result;
             }
             catch (Exception e)
