@@ -722,7 +722,11 @@ namespace TalreVio
                         }
                         if (isremove)
                         {
-                            list.Remove(temp);
+                            //离线新增的资料直接移除，其余标记删除，待上线后上传
+                            if (temp["__RowState"] == "ins")
+                                list.Remove(temp);
+                            else
+                                temp["__RowState"] = "del";
                         }
                     }
                     break;
@@ -744,6 +748,7 @@ namespace TalreVio
                 return new List<Dictionary<string, string>>();
             }
             List<Dictionary<string, string>> list = GetLocalDatas(pro.ProID + pageid + "ProgramDatas");
+            list.RemoveAll(d => d["__RowState"] == "del");
 
             if (!string.IsNullOrWhiteSpace(json))
             {
@@ -967,6 +972,10 @@ namespace TalreVio
                         {
                             msg.AppendLine(info);
 
+                        }
+                        else if (data[signkey] == "del")
+                        {
+                            datas.Remove(data);
                         }
                         else
                         {

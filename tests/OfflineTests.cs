@@ -98,6 +98,8 @@ namespace Tests
             Assert.True(run.ExitCode == 0, run.Report());
             Assert.Contains("刪除成功", run.After("tap 確定"));
             Assert.Equal("0", Scalar(server, "SELECT COUNT(*) FROM ST1_DISPATCH WHERE NO_REPAIR='R20240625001'"));
+            // the head downloaded from the server is deleted there too
+            Assert.Equal("0", Scalar(server, "SELECT COUNT(*) FROM ST1_REPAIR WHERE NO_REPAIR='R20240625001'"));
 
             // a new line afterwards stays through the next synchronisations
             server.Sql("INSERT INTO ST1_DISPATCH (NO_REPAIR, NO_LINE, GN_ITEM) VALUES ('R20240625001', 1, '重新派工')");
