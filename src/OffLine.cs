@@ -199,6 +199,8 @@ namespace TalreVio
                             {
                                 string tableName = data["TableName"];
                                 List<Dictionary<string, string>> tempDatas = DBHelper.GetDataList(ProgramSettings.FormatFieldSign(data["Sql"]));
+                                //没有资料时无从建表，保留原有的离线表
+                                if (tempDatas.Count == 0) break;
 
                                 DBHelper.ExecuteSqlLite("Drop Table IF EXISTS " + tableName);
                                 DBHelper.ExecuteSqlLite("CREATE TABLE {0} ({1} VARCHAR)", tableName, string.Join(" VARCHAR,", tempDatas[0].Keys));
@@ -341,6 +343,7 @@ namespace TalreVio
             }
             catch (System.Exception ex)
             {
+                datachange = false;//下载失败不记录更新时间，下次重新下载
                 _OffLine.handler.Post(delegate()
                 {
                     MessageBox.Show(Common.CurrentActivity, string.Empty, "離線數據下載失敗");
