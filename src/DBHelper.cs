@@ -123,6 +123,8 @@ namespace TalreVio
                 try
                 {
                     json = HttpRequest.Paging(sqlStr, pageSize, pageIndex);
+                    // 請求沒有回覆 (null) 也算一次失敗：重試過後不再等，當作沒有資料
+                    if (json == null && count++ >= 3) return null;
                 }
                 catch (Exception e)
                 {

@@ -59,6 +59,15 @@ namespace Tests
         }
 
         [Fact]
+        public void ScrollingWithNoConnectionBringsNoPage_AndTheListStays()
+        {
+            using var server = new ServerRun();
+            var run = server.Device(Manager + OpenRepairs + "net off\nscroll listView1\nquit\n");
+            Assert.True(run.ExitCode == 0, run.Report());
+            Assert.Equal(40, Rows(run.After("scroll listView1")).Count);
+        }
+
+        [Fact]
         public void AddOnceWithTheRequiredFieldEmpty_ThenEditAndDelete_AndTheListFollows()
         {
             using var server = new ServerRun();
