@@ -2,7 +2,6 @@
 // Mobile_OffLine, works with the network off from the local copies, and the watcher uploads on reconnecting.
 using System;
 using System.IO;
-using System.Reflection;
 using SkiaSharp;
 using Xunit;
 
@@ -28,17 +27,6 @@ namespace Tests
             using var data = bitmap.Encode(SKEncodedImageFormat.Jpeg, 90);
             File.WriteAllBytes(path, data.ToArray());
             return path;
-        }
-
-        // What the server's data holds now (the first column of the first row).
-        static string Scalar(ServerRun server, string sql)
-        {
-            var db = (string)typeof(ServerRun).GetField("_Db", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
-            using var connection = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + db);
-            connection.Open();
-            using var command = connection.CreateCommand();
-            command.CommandText = sql;
-            return Convert.ToString(command.ExecuteScalar());
         }
 
         public void Dispose()
@@ -71,18 +59,18 @@ namespace Tests
             Assert.Contains("儲存成功", run.After("tap 確定", 0));
             Assert.True(run.After("tap btnSubmit").Contains("ImageView src=bitmap"), run.Report());
             Assert.Contains("儲存成功", run.After("tap 確定", 2));
-            Assert.Equal("00", Scalar(server, "SELECT COUNT(*) FROM ST1_REPAIR WHERE GN_DESC LIKE '離線%'")
-                + Scalar(server, "SELECT COUNT(*) FROM ST1_PATROL WHERE GN_DESC='離線巡檢'"));
+            Assert.Equal("00", server.Scalar("SELECT COUNT(*) FROM ST1_REPAIR WHERE GN_DESC LIKE '離線%'")
+                + server.Scalar("SELECT COUNT(*) FROM ST1_PATROL WHERE GN_DESC='離線巡檢'"));
 
             // the next start is still offline; the watcher uploads once the network is back
             run = server.Device(Reconnect + "quit\n", dir);
             Assert.True(run.ExitCode == 0, run.Report());
             Assert.Contains("離線數據上傳完畢", run.After("wait 11000"));
-            Assert.Equal("W|field", Scalar(server, "SELECT NO_TYPE || '|' || NO_USER FROM ST1_REPAIR WHERE GN_DESC='離線新增的報修'"));
-            Assert.Equal("離線修改的報修", Scalar(server, "SELECT GN_DESC FROM ST1_REPAIR WHERE NO_REPAIR='R20240629001'"));
+            Assert.Equal("W|field", server.Scalar("SELECT NO_TYPE || '|' || NO_USER FROM ST1_REPAIR WHERE GN_DESC='離線新增的報修'"));
+            Assert.Equal("離線修改的報修", server.Scalar("SELECT GN_DESC FROM ST1_REPAIR WHERE NO_REPAIR='R20240629001'"));
             // the photo taken offline went up with its record
-            Assert.True("1" == Scalar(server, "SELECT COUNT(*) FROM ST1_PATROL p JOIN SY0_UploadFile f ON f.GUID=p.GN_PHOTO WHERE p.GN_DESC='離線巡檢'"),
-                Scalar(server, "SELECT GN_PHOTO FROM ST1_PATROL WHERE GN_DESC='離線巡檢'") + run.Report());
+            Assert.True("1" == server.Scalar("SELECT COUNT(*) FROM ST1_PATROL p JOIN SY0_UploadFile f ON f.GUID=p.GN_PHOTO WHERE p.GN_DESC='離線巡檢'"),
+                server.Scalar("SELECT GN_PHOTO FROM ST1_PATROL WHERE GN_DESC='離線巡檢'") + run.Report());
         }
 
         [Fact]
@@ -97,16 +85,16 @@ namespace Tests
             run = server.Device("wait 3000\ntap 派工單\ntap R20240625001\ntap btnDelete\ntap 確定\n" + Reconnect + "quit\n", dir);
             Assert.True(run.ExitCode == 0, run.Report());
             Assert.Contains("刪除成功", run.After("tap 確定"));
-            Assert.Equal("0", Scalar(server, "SELECT COUNT(*) FROM ST1_DISPATCH WHERE NO_REPAIR='R20240625001'"));
+            Assert.Equal("0", server.Scalar("SELECT COUNT(*) FROM ST1_DISPATCH WHERE NO_REPAIR='R20240625001'"));
             // the head downloaded from the server is deleted there too
-            Assert.Equal("0", Scalar(server, "SELECT COUNT(*) FROM ST1_REPAIR WHERE NO_REPAIR='R20240625001'"));
+            Assert.Equal("0", server.Scalar("SELECT COUNT(*) FROM ST1_REPAIR WHERE NO_REPAIR='R20240625001'"));
 
             // a new line afterwards stays through the next synchronisations
             server.Sql("INSERT INTO ST1_DISPATCH (NO_REPAIR, NO_LINE, GN_ITEM) VALUES ('R20240625001', 1, '重新派工')");
             run = server.Device("net off\nwait 11000\n" + Reconnect + "quit\n", dir);
             Assert.True(run.ExitCode == 0, run.Report());
             Assert.Contains("離線數據上傳完畢", run.After("wait 11000", 1));
-            Assert.Equal("1", Scalar(server, "SELECT COUNT(*) FROM ST1_DISPATCH WHERE NO_REPAIR='R20240625001'"));
+            Assert.Equal("1", server.Scalar("SELECT COUNT(*) FROM ST1_DISPATCH WHERE NO_REPAIR='R20240625001'"));
         }
     }
 }
