@@ -526,7 +526,7 @@ namespace TalreVio.Code
             Android.Content.Intent intent = new Android.Content.Intent();
             intent.SetAction(actionName);
             intent.PutExtra("Code", code);
-            Context.SendBroadcast(intent);
+            Android.Support.V4.Content.LocalBroadcastManager.GetInstance(Context).SendBroadcast(intent);
         }
         public void SetReceiver(string actionName)
         {
@@ -537,7 +537,7 @@ namespace TalreVio.Code
             {
                 CallJs(i.GetStringExtra("Code"));
             };
-            Context.RegisterReceiver(sr, filter);
+            Android.Support.V4.Content.LocalBroadcastManager.GetInstance(Context).RegisterReceiver(sr, filter);
         }
     }
 }

@@ -45,6 +45,7 @@ namespace Android.Content
         internal static void ResetProcess()
         {
             lock (Receivers) Receivers.Clear();
+            Android.Support.V4.Content.LocalBroadcastManager.Reset();
             lock (_services) _services.Clear();
             SharedPreferences.Reset();
         }
