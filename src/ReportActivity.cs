@@ -46,7 +46,7 @@ namespace TalreVio
                         Dictionary<string, string> paras = new Dictionary<string, string>();
                         paras.Add("cid", Common.UD.NO_COMP);
                         paras.Add("uid", Common.UD.NO_USER);
-                        paras.Add("pwd", Common.UD.Password);
+                        paras.Add("token", Common.Token(false));
                         paras.Add("ProID", Common.CurrentPro.ProID);
                         foreach (FieldSettings fs in Common.CurrentPro.Fields["Query"].Values)
                         {
@@ -55,7 +55,7 @@ namespace TalreVio
                         List<string> plist = new List<string>();
                         foreach (string key in paras.Keys)
                         {
-                            plist.Add(string.Format("{0}={1}", key, paras[key]));
+                            plist.Add(string.Format("{0}={1}", key, System.Web.HttpUtility.UrlEncode(paras[key])));
                         }
                         Dictionary<string, string> dr = DBHelper.GetDataList("SELECT LinkUrl FROM Mobile_Settings")[0];
                         linkpath = dr["LinkUrl"] + "/MyWebs/Spec/Link.aspx";

@@ -29,24 +29,27 @@ namespace Tests
         public void Report_OnADateRange_OpensTheLinkPageWithBothBounds_AndItListsThatRange()
         {
             using var server = new ServerRun();
-            var run = server.Device(Manager + Reports + "tap 報修費用報表\n" + March + "tap ReportQeury\nquit\n");
+            var run = server.Device(Manager + Reports + "tap 報修費用報表\n" + March + "tap ReportQeury\nback\ntype 說明 水電&門窗\ntap ReportQeury\nquit\n");
             Assert.True(run.ExitCode == 0, run.Report());
             Assert.DoesNotContain("!! ", run.Output);
             Assert.DoesNotContain("#Menu", run.After("tap 報修費用報表"));
 
-            // LinkUrl is the server's own address; the query values follow the user and the program
+            // LinkUrl is the server's own address; the user's token (not the password), then the program and the query values
             string site = server.Url.Substring(0, server.Url.IndexOf("/login/"));
             string url = Match(run.After("tap ReportQeury"), @"WebView url=(\S+)");
-            Assert.Equal(site + "/MyWebs/Spec/Link.aspx?cid=C01&uid=manager&pwd=mg1234&ProID=P_FEE_RPT"
-                + "&DT_REPAIR_b=2024/03/01&DT_REPAIR_e=2024/03/31&GN_DESC=&NO_COMP=C01", url);
+            Assert.StartsWith(site + "/MyWebs/Spec/Link.aspx?cid=C01&uid=manager&token=", url);
+            Assert.EndsWith("&ProID=P_FEE_RPT&DT_REPAIR_b=2024%2f03%2f01&DT_REPAIR_e=2024%2f03%2f31&GN_DESC=&NO_COMP=C01", url);
+            Assert.DoesNotContain("mg1234", url);
 
             using var http = new HttpClient();
             string page = http.GetStringAsync(url).Result;
             Assert.Contains("<p>報修日：2024/03/01 ~ 2024/03/31</p>", page);
             Assert.Equal(8, Regex.Matches(page, "<td>2024/03/").Count);
             Assert.Contains("<th>合計 8 筆</th><th></th><th></th><th></th><th>6200</th>", page);
-            // the page is the user's: a wrong password gets nothing
-            Assert.Equal(HttpStatusCode.Forbidden, http.GetAsync(url.Replace("pwd=mg1234", "pwd=x")).Result.StatusCode);
+            // the page is the user's: a wrong token gets nothing
+            Assert.Equal(HttpStatusCode.Forbidden, http.GetAsync(url.Replace("token=", "token=x")).Result.StatusCode);
+            // a value with "&" reaches the page whole
+            Assert.Contains("<p>說明：水電&amp;門窗</p>", http.GetStringAsync(Match(run.After("tap ReportQeury", 1), @"WebView url=(\S+)")).Result);
         }
 
         [Fact]
