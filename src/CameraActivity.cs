@@ -206,10 +206,12 @@ namespace TalreVio
                 it.PutExtra(MediaStore.ExtraOutput, _Uri);
 
                 it.PutExtra("android.intent.extra.screenOrientation", false);
-                ResultCode = 1;
 
                 if (it.ResolveActivity(PackageManager) != null)
+                {
+                    ResultCode = 1;
                     StartActivityForResult(it, 1);
+                }
 
             }
             catch (Exception ex)
@@ -239,6 +241,7 @@ namespace TalreVio
             try
             {
                 base.OnActivityResult(requestCode, resultCode, data);
+                ResultCode = null;
                 if (resultCode != Result.Ok)
                 {
                     return;
@@ -270,7 +273,6 @@ namespace TalreVio
                         iv.SetImageBitmap(Common.ReadBitmapAutoSize(_path, 800, 1000));
                         break;
                 }
-                ResultCode = null;
             }
             catch (Exception ex)
             {

@@ -88,7 +88,7 @@ namespace Tests
         {
             using var server = new ServerRun();
             server.Sql("INSERT INTO SY0_UploadFile (GUID, FileName) VALUES ('lost-sign', 'lost.png')");   // its file is gone
-            var run = server.Device(Manager + "tap 社區公告\njs Camere \"\"\nback\nback\njs FileUpload \"\" false\nback\n"
+            var run = server.Device(Manager + "tap 社區公告\njs Camere \"\"\nback\ntap btnCamera\nback\nback\njs FileUpload \"\" false\nback\n"
                 + "js Signature \"\"\nback\njs Signature lost-sign\nback\nback\njs Commoncs OpenVideo rtsp://127.0.0.1/notice\nback\n"
                 + "js Parameter Location\ngps 25.03 121.56\njs Message 你好\ntap 確定\njs Confirm 確定嗎? doIt\ntap 確定\n"
                 + "js Commoncs ChangeComp \"\"\ntap \"C02 藍天大廈\"\nquit\n");
@@ -96,6 +96,8 @@ namespace Tests
             Assert.DoesNotContain("!! ", run.Output);
 
             Assert.StartsWith("== CameraActivity ", run.After("js Camere"));
+            // the camera cancelled, its button opens it again
+            Assert.Contains("?? waiting for photo", run.After("tap btnCamera"));
             Assert.StartsWith("== FileUploadActivity ", run.After("js FileUpload"));
             Assert.Contains("-- dialog", run.After("js Signature"));
             Assert.Contains("檔案下載失敗或逾時", run.After("js Signature", 1));
