@@ -120,9 +120,10 @@ namespace TalreVio
             }
             else
             {
+                string guid = _guid, path = _path;
                 Common.Thread(() =>
                 {
-                    if (DBHelper.ExecuteScalar("select count(*) from sy0_uploadfile where guid='{0}'", _guid) != "0")
+                    if (DBHelper.ExecuteScalar("select count(*) from sy0_uploadfile where guid='{0}'", guid) != "0")
                     {
                         handler.Post(() =>
                         {
@@ -157,12 +158,11 @@ namespace TalreVio
                         {
                         }
                     }
-                    var bit = Common.ScaleBitmap(_path, w, h);
+                    var bit = Common.ScaleBitmap(path, w, h);
                     var stream = new MemoryStream();
                     bit.Compress(Bitmap.CompressFormat.Jpeg, q, stream);
-                    _fileName = _guid + ".jpg";
 
-                    HttpRequest.UploadImage(_fileName, stream.ToArray(), _guid,Field);
+                    HttpRequest.UploadImage(guid + ".jpg", stream.ToArray(), guid,Field);
                     stream.Close();
                     stream.Dispose();
                     bit.Recycle();
