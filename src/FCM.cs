@@ -108,6 +108,7 @@ namespace TalreVio
                                 .SetContentText(content)
                                 .SetColor((int)Color.White)
                                 .SetContentIntent(pIntent)
+                                .SetSound(dSoundUri)
                                 .SetSmallIcon(Resource.Drawable.FCM)
                                 .SetLargeIcon(BitmapFactory.DecodeResource(cxt.Resources, Resource.Drawable.logoto));
             manager.Notify(0, notification.Build());
