@@ -11,7 +11,8 @@ namespace TalreVio
         {
             base.OnMessageReceived(message);
             RemoteMessage.Notification notification = message.GetNotification();
-            FCM.SendNotification(this, notification.Title, notification.Body);
+            if (notification != null)
+                FCM.SendNotification(this, notification.Title, notification.Body);
         }
 
         public override void OnDeletedMessages()
