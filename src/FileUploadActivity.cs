@@ -408,7 +408,7 @@ namespace TalreVio
                 Common.ThreadPool(() =>
                 {
                     var values = new List<string>(Value.IndexOf(",") == -1 ? Value.Split('|') : Value.Split(','));
-                    foreach (var guid in _SelectedList.Keys)
+                    foreach (var guid in _SelectedList.Keys.ToList())
                     {
                         HttpRequest.DeleteFile(guid);
 
@@ -428,7 +428,7 @@ namespace TalreVio
 
                         if (values.Contains(guid)) values.Remove(guid);
                     }
-                    Value = string.Join("|", values);
+                    handler.Post(() => { Value = string.Join("|", values); });
 
                 });
 
