@@ -114,15 +114,8 @@ namespace TalreVio
                             case ".png":
                             case ".gif":
                             case ".jpeg":
-                                Android.Net.Uri imgurl;
-                                if ((int)Android.OS.Build.VERSION.SdkInt >= 24)
-                                {
-                                    imgurl = Android.Support.V4.Content.FileProvider.GetUriForFile(Context, Context.PackageName + ".fileprovider", f);
-                                } else
-                                {
-                                    imgurl = Android.Net.Uri.FromFile(f);
-                                }
-                                iv.SetImageURI(imgurl);
+                                // A copy decoded near the icon's size, not the full photo.
+                                iv.SetImageBitmap(Common.ReadBitmapAutoSize(f.AbsolutePath, lp.Width, lp.Height));
                                 break;
                             default:
                                 iv.SetImageResource(Resource.Drawable.file);

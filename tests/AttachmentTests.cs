@@ -175,7 +175,7 @@ namespace Tests
                 Directory.CreateDirectory(download);
                 File.WriteAllText(Path.Combine(download, "checklist.txt"), "巡檢表 B1");
                 File.WriteAllText(Path.Combine(download, "report.pdf"), "%PDF-1.4 report");
-                Picture(Path.Combine(download, "site.png"), 200, 100);
+                Picture(Path.Combine(download, "site.png"), 4000, 2000);
 
                 var run = server.Device(Manager + OpenPatrols + "tap " + SeededDesc + "\ntap 巡檢表\nfile " + Path.Combine(download, "checklist.txt") + "\n"
                     + "tap 其他附件\ntap Download\ntap report.pdf\ntap checklist.txt\ntap site.png\ntap button1\nwait 2000\n"
@@ -186,6 +186,8 @@ namespace Tests
                 // no files yet: the phone's storage at once
                 Assert.Contains("-- dialog FileUploadDialog", run.After("tap 其他附件"));
                 Assert.Equal(new[] { "checklist.txt", "report.pdf", "site.png" }, Rows(run.After("tap Download")));
+                // a large picture shows as a small copy
+                Assert.Matches("src=bitmap \\d{2,3}x\\d{2,3}\n *TextView \"site.png\"", run.After("tap Download"));
                 Assert.Equal(new[] { "checklist.txt", "report.pdf", "site.png" }, Rows(run.After("wait", 1)));
                 Assert.Contains("** open: file://" + Path.Combine(download, "report.pdf") + " application/pdf", run.After("long report.pdf"));
                 Assert.Contains("確定要刪除選取的檔案嗎？", run.After("tap btnDelete"));
