@@ -167,6 +167,7 @@ namespace TalreVio
 
         public void Verify(Action<bool> f)
         {
+            Faile = () => { f(false); };
             StartFaceActivity();
             Result = (id) =>
             {

@@ -153,6 +153,12 @@ namespace Tests
             var replaced = run.After("wait 1500", 1);
             Assert.DoesNotContain("-- dialog", replaced);
             Assert.Equal("iTextBox \"manager\"", Field(replaced, "人員"));
+
+            // the service's list emptied (nothing similar found): refused too
+            server.Sql("DELETE FROM FaceApi_Face");
+            var emptied = server.Device(Manager.Replace("SigninBtn", "SigninBtn\ntap 確定") + OpenForm.Replace("js Return\n", "")
+                + "tap 本人打卡\nphoto " + pictures.C + "\nwait 1500\nquit\n");
+            Assert.Contains("TextView \"驗證失敗,請重試!\"", emptied.After("wait 1500"));
         }
     }
 }
