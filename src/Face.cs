@@ -16,7 +16,7 @@ namespace TalreVio
         private static string uriBase = "https://southeastasia.api.cognitive.microsoft.com/face/v1.0";
         private static int SizeLimit = 3600;
         
-        public async void ApiRequest(Action<List<Dictionary<string, object>>> result, string method, byte[] byteData, bool isPost = true, string contentType = "octet-stream")
+        public async void ApiRequest(Action<List<Dictionary<string, object>>> result, string method, byte[] byteData, bool isPost = true, string contentType = "octet-stream", bool isDelete = false)
         {
 
             try
@@ -33,7 +33,7 @@ namespace TalreVio
                 {
                     content.Headers.ContentType = new MediaTypeHeaderValue("application/" + contentType);
 
-                    var response = isPost ?
+                    var response = isDelete ? await client.DeleteAsync(uri) : isPost ?
                         await client.PostAsync(uri, content) :
                         await client.PutAsync(uri, content);
 
@@ -279,7 +279,7 @@ namespace TalreVio
 
         public void RemoveFace(string id)
         {
-            ApiRequest((r) => { }, "largefacelists/" + Common.UD.NO_COMP.ToLower() + "/persistedfaces/" + id, new byte[] { }, false, "json");
+            ApiRequest((r) => { }, "largefacelists/" + Common.UD.NO_COMP.ToLower() + "/persistedfaces/" + id, new byte[] { }, false, "json", true);
         }
         private enum ResultType
         {

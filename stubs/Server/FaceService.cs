@@ -20,7 +20,7 @@ namespace TalreVio.Server
     // POST detect (picture)                                  -> [{"faceId"}]
     // PUT  largefacelists/{list} ({"name"})                  -> 200, 409 when it exists
     // POST largefacelists/{list}/persistedfaces (picture)    -> {"persistedFaceId"}
-    // PUT  largefacelists/{list}/persistedfaces/{face}       -> 200: the face leaves the list (Face.RemoveFace)
+    // DELETE largefacelists/{list}/persistedfaces/{face}     -> 200: the face leaves the list (Face.RemoveFace)
     // POST largefacelists/{list}/train                       -> 202: the list's faces become searchable
     // POST findsimilars ({"faceId","largeFaceListId","maxNumOfCandidatesReturned"}, mode matchFace) -> the list's trained
     //      faces, best first, low ones too [{"persistedFaceId","confidence"}]; confidence = 1 - 4 x the share of cells
@@ -62,7 +62,7 @@ namespace TalreVio.Server
 
         static (int, object) Answer(Db db, string verb, string[] parts, byte[] body)
         {
-            bool post = HttpMethods.IsPost(verb), put = HttpMethods.IsPut(verb);
+            bool post = HttpMethods.IsPost(verb), put = HttpMethods.IsPut(verb), delete = HttpMethods.IsDelete(verb);
             string first = parts[0].ToLowerInvariant();
             if (post && first == "detect" && parts.Length == 1)
             {
@@ -106,7 +106,7 @@ namespace TalreVio.Server
                 db.Execute("INSERT INTO FaceApi_Face (PersistedFaceID, ListID, Print) VALUES (@0, @1, @2)", id, listId, print);
                 return (200, new Dictionary<string, object> { { "persistedFaceId", id } });
             }
-            if (put && parts.Length == 4 && parts[2].ToLowerInvariant() == "persistedfaces")
+            if (delete && parts.Length == 4 && parts[2].ToLowerInvariant() == "persistedfaces")
             {
                 if (db.Execute("DELETE FROM FaceApi_Face WHERE ListID=@0 AND PersistedFaceID=@1", listId, parts[3]) == 0)
                     return Error(404, "PersistedFaceNotFound", "Persisted face is not found.");
