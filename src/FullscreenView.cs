@@ -59,12 +59,16 @@ namespace TalreVio
                 Common.ThreadPool(() =>
                 {
                     System.Threading.Thread.Sleep(2000);
-                    for (int i = 0; i < _Group.ChildCount; i++)
+                    timer.Post(() =>
                     {
-                        View v = _Group.GetChildAt(i);
-                        if (v.Visibility == ViewStates.Visible && v != _FullLayout)
-                            v.Visibility = ViewStates.Gone;
-                    }
+                        if (_FullLayout.Parent == null) return; // Back already pressed: the views it showed stay
+                        for (int i = 0; i < _Group.ChildCount; i++)
+                        {
+                            View v = _Group.GetChildAt(i);
+                            if (v.Visibility == ViewStates.Visible && v != _FullLayout)
+                                v.Visibility = ViewStates.Gone;
+                        }
+                    });
                 });
             }
             catch (Exception exp)
