@@ -53,7 +53,7 @@ namespace TalreVio
                 return null;
 
             id = id.Reverse().ToArray();
-            uint _id = uint.Parse(System.BitConverter.ToString(id).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
+            ulong _id = ulong.Parse(System.BitConverter.ToString(id).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
             string stringId = _id.ToString().PadLeft(10, '0');
             return stringId;
         }

@@ -57,7 +57,7 @@ namespace Tests
                 var run = server.Device(OpenMeters + "tap button3\n"
                     + "tap 錶號\nscan " + Picture(dir, "meter", "WM-A-3F") + "\n"
                     + "tap 錶號\nscan " + Picture(dir, "blank", null) + "\ntap 確定\n"
-                    + "type 住戶\nnfc 04A2B3C4\n"
+                    + "type 住戶\nnfc 04A2B3C4\nnfc 04A2B3C4D5E680\n"
                     + "type 住戶卡\nnfc 04:A2:B3:C4\ntap 確定\n"
                     + "tap 錶號\nscan " + Picture(dir, "url", page) + "\ntap 確定\nquit\n");
                 Assert.True(run.ExitCode == 0, run.Report());
@@ -73,8 +73,10 @@ namespace Tests
 
                 // a tag on a field without ChangeBy: the reversed id as a 10-digit number
                 Assert.Contains("iTextBox \"3300106756\"", Field(run.After("nfc", 0), "住戶"));
+                // a tag of seven bytes: its longer number
+                Assert.Contains("iTextBox \"36282602821493252\"", Field(run.After("nfc", 1), "住戶"));
                 // on the card field: its dependent gets the card's household, the command runs, the card field empties
-                var card = run.After("nfc", 1);
+                var card = run.After("nfc", 2);
                 Assert.Contains("iTextBox \"K003\"", Field(card, "住戶"));
                 Assert.DoesNotContain("\"", Field(card, "住戶卡"));
                 Assert.Contains("TextView \"已讀取 陳大同 的住戶卡\"", card);
