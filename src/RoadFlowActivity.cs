@@ -63,10 +63,10 @@ namespace TalreVio
             }
         }
 
-        public override void Finish()
+        protected override void OnDestroy()
         {
             UnregisterReceiver(receiver);
-            base.Finish();
+            base.OnDestroy();
         }
 
         public static int FlowCount()
