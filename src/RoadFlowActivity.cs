@@ -60,12 +60,14 @@ namespace TalreVio
             catch(Exception ex)
             {
                 Console.WriteLine(ex.ToString());
+                MessageBox.Show(this, string.Empty, ex.Message, (s, e) => { Finish(); });
             }
         }
 
         protected override void OnDestroy()
         {
-            UnregisterReceiver(receiver);
+            if (receiver.JavaScript != null) // set just before the receiver is registered
+                UnregisterReceiver(receiver);
             base.OnDestroy();
         }
 
