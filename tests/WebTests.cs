@@ -89,7 +89,7 @@ namespace Tests
             using var server = new ServerRun();
             server.Sql("INSERT INTO SY0_UploadFile (GUID, FileName) VALUES ('lost-sign', 'lost.png')");   // its file is gone
             var run = server.Device(Manager + "tap 社區公告\njs Camere \"\"\nback\ntap btnCamera\nback\nback\njs FileUpload \"\" false\nback\n"
-                + "js Signature \"\"\nback\njs Signature lost-sign\nback\nback\njs Commoncs OpenVideo rtsp://127.0.0.1/notice\nback\n"
+                + "js Signature \"\"\nback\njs Signature lost-sign\nback\nback\njs Commoncs OpenVideo rtsp://127.0.0.1/notice\nback\njs Commoncs Sound 9d3c2a10-5e4f-4b6a-8c1d-2f0e7a5b0001\n"
                 + "js Parameter Location\ngps 25.03 121.56\njs Message 你好\ntap 確定\njs Confirm 確定嗎? doIt\ntap 確定\n"
                 + "js Commoncs ChangeComp \"\"\ntap \"C02 藍天大廈\"\nquit\n");
             Assert.True(run.ExitCode == 0, run.Report());
@@ -102,6 +102,8 @@ namespace Tests
             Assert.Contains("-- dialog", run.After("js Signature"));
             Assert.Contains("檔案下載失敗或逾時", run.After("js Signature", 1));
             Assert.Contains("SurfaceView video=playing rtsp://127.0.0.1/notice", run.After("js Commoncs OpenVideo"));
+            // a sound is played once loaded (the stand-in plays any file; this one is the seed's icon)
+            Assert.Contains("** sound: icon_repair.png", run.After("js Commoncs Sound"));
             Assert.Contains("js: app_result('Location','25.03,121.56')", run.After("gps"));
             Assert.Contains("TextView \"你好\"", run.After("js Message"));
             Assert.DoesNotContain("doIt", run.After("js Confirm"));

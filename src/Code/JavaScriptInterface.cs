@@ -175,7 +175,7 @@ namespace TalreVio.Code
                         {
                             SoundPool.Builder sB = new SoundPool.Builder();
                             sB.SetMaxStreams(10); // 最大聲音數值
-                            sB.SetAudioAttributes(null);
+                            sB.SetAudioAttributes(new AudioAttributes.Builder().SetUsage(AudioUsageKind.Media).Build());
                             SoundPool soundPool = sB.Build();
                             soundPool.Load(p, 1);
                             soundPool.Play(1, 1, 1, 0, 0, 1);

@@ -20,9 +20,29 @@ namespace Android.Media
         }
     }
 
+    public enum AudioUsageKind
+    {
+        Unknown = 0,
+        Media = 1,
+        Notification = 5,
+    }
+
     public class AudioAttributes : Java.Lang.Object
     {
+        public class Builder : Java.Lang.Object
+        {
+            public Builder SetUsage(AudioUsageKind usage)
+            {
+                return this;
+            }
+
+            public AudioAttributes Build()
+            {
+                return new AudioAttributes();
+            }
+        }
     }
+
 
     public class SoundPool : Java.Lang.Object
     {
@@ -71,6 +91,8 @@ namespace Android.Media
 
             public Builder SetAudioAttributes(AudioAttributes attributes)
             {
+                if (attributes == null)
+                    throw new System.ArgumentException("Invalid null AudioAttributes");
                 return this;
             }
 
