@@ -177,8 +177,8 @@ namespace TalreVio.Code
                             sB.SetMaxStreams(10); // 最大聲音數值
                             sB.SetAudioAttributes(new AudioAttributes.Builder().SetUsage(AudioUsageKind.Media).Build());
                             SoundPool soundPool = sB.Build();
+                            soundPool.LoadComplete += (s, e) => { soundPool.Play(e.SampleId, 1, 1, 0, 0, 1); };
                             soundPool.Load(p, 1);
-                            soundPool.Play(1, 1, 1, 0, 0, 1);
                         }, null, null, FileSqlTable.UploadFile);
                         break;
                     }

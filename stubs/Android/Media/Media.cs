@@ -1,4 +1,5 @@
-// Stand-in for Android.Media RingtoneManager, SoundPool and AudioAttributes (Mono.Android); sounds played become device notes. No MediaPlayer here (LibVLC's is used).
+// Stand-in for Android.Media RingtoneManager, SoundPool and AudioAttributes (Mono.Android); sounds played become device notes,
+// a sound plays only once loaded. No MediaPlayer here (LibVLC's is used).
 using System.Collections.Generic;
 
 namespace Android.Media
@@ -43,32 +44,59 @@ namespace Android.Media
         }
     }
 
-
     public class SoundPool : Java.Lang.Object
     {
         readonly List<string> sounds = new List<string>();
+        readonly HashSet<int> loaded = new HashSet<int>();
 
         SoundPool()
         {
         }
 
-        // sound ids count from 1, as Android's do
+        public class LoadCompleteEventArgs : System.EventArgs
+        {
+            public LoadCompleteEventArgs(int sampleId, int status)
+            {
+                SampleId = sampleId;
+                Status = status;
+            }
+
+            public int SampleId { get; }
+            public int Status { get; }
+        }
+
+        // raised on the main looper once a sound has loaded
+        public event System.EventHandler<LoadCompleteEventArgs> LoadComplete;
+
+        // sound ids count from 1, as Android's do; the sound loads on a thread of its own, as on Android
         public int Load(string path, int priority)
         {
+            int id;
             lock (sounds)
             {
                 sounds.Add(path);
-                return sounds.Count;
+                id = sounds.Count;
             }
+            new Java.Lang.Thread(() =>
+            {
+                bool ok = System.IO.File.Exists(path) && System.IO.File.ReadAllBytes(path).Length > 0;
+                Host.Phone.Post(() =>
+                {
+                    if (ok)
+                        lock (sounds) loaded.Add(id);
+                    LoadComplete?.Invoke(this, new LoadCompleteEventArgs(id, ok ? 0 : 1));
+                });
+            }).Start();
+            return id;
         }
 
-        // stream id, or 0 when soundID is unknown
+        // stream id, or 0 when soundID is unknown or not loaded yet
         public int Play(int soundID, float leftVolume, float rightVolume, int priority, int loop, float rate)
         {
             string path;
             lock (sounds)
             {
-                if (soundID < 1 || soundID > sounds.Count)
+                if (!loaded.Contains(soundID))
                 {
                     return 0;
                 }
