@@ -14,6 +14,9 @@ namespace TalreVio
     [Activity(Label = "ViedoControl")]
     public class ViedoControl : Activity
     {
+        LibVLCLibVLC mLibVLC;
+        MediaPlayer mMediaPlayer;
+
         protected override void OnCreate(Bundle savedInstanceState)
         {
             ProgressBar pb = null;
@@ -40,8 +43,8 @@ namespace TalreVio
                 System.Collections.Generic.List<string> options = new System.Collections.Generic.List<string>();
                 options.Add("-vvv");
                 options.Add("--rtsp-tcp");
-                LibVLCLibVLC mLibVLC = new LibVLCLibVLC(this, options);
-                MediaPlayer mMediaPlayer = new MediaPlayer(mLibVLC);
+                mLibVLC = new LibVLCLibVLC(this, options);
+                mMediaPlayer = new MediaPlayer(mLibVLC);
                 IVLCVout vout = mMediaPlayer.VLCVout;
                 vout.SetVideoView(surfaceView);
                 vout.AttachViews();
@@ -64,6 +67,18 @@ namespace TalreVio
             {
                 Console.WriteLine(ex.ToString());
             }
+        }
+
+        protected override void OnDestroy()
+        {
+            if (mMediaPlayer != null)
+            {
+                mMediaPlayer.Stop();
+                mMediaPlayer.VLCVout.DetachViews();
+                mMediaPlayer.Release();
+            }
+            mLibVLC?.Release();
+            base.OnDestroy();
         }
     }
 }
