@@ -114,6 +114,7 @@ namespace TalreVio
 				{
 					layout = (RelativeLayout)convertView;
 					layout.FindViewById<CheckBox>(20002).Tag = position;
+					layout.FindViewById<CheckBox>(20002).Checked = this.SelectedPaths.Contains(this._paths[position]);
 					layout.FindViewById<ImageView>(20001).SetImageBitmap(bm);
 				}
 			}
@@ -156,7 +157,10 @@ namespace TalreVio
 				{
 					if (cb.Checked)
 					{
-						this.SelectedPaths.Add(this._paths[Convert.ToInt32(cb.Tag.ToString())]);
+						// 单选时卷出画面的旧选择也取消; 重用的格子再勾选时不重复加入
+						if (this.Single) { this.SelectedPaths.Clear(); }
+						if (!this.SelectedPaths.Contains(this._paths[Convert.ToInt32(cb.Tag.ToString())]))
+							this.SelectedPaths.Add(this._paths[Convert.ToInt32(cb.Tag.ToString())]);
 					}
 					else
 					{
