@@ -16,8 +16,8 @@ namespace TalreVio.Server
     {
         static readonly string[] LinkKeys = { "cid", "uid", "pwd", "token", "ProID", "db" };
 
-        // The user by cid, uid, pwd (ReportActivity's address) or by token (Common.Token, which
-        // Mobile/SimpleReport.html passes on), then ProID, db (a SY0_DATABASE ID, "0" all) and the Query fields'
+        // The user by token (Common.Token, in ReportActivity's address and passed on by
+        // Mobile/SimpleReport.html) or by cid, uid, pwd, then ProID, db (a SY0_DATABASE ID, "0" all) and the Query fields'
         // values (<Field>, <Field>_b/_e) -> the program's rows as its list query selects them: the Head fields
         // shown in the grid as columns, the NumberField ones totalled.
         public static async Task LinkPage(HttpContext ctx, Db db, string baseUrl)
