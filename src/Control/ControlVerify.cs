@@ -58,20 +58,27 @@ namespace TalreVio.Control
                                 else
                                 {
 
-                                    string r = HttpRequest.Verify(c.Field);
-                                    if (!string.IsNullOrWhiteSpace(r))
+                                    //服务器验证在后台执行，结果回到主线程
+                                    Common.ThreadPool(() =>
                                     {
-                                        IsVerified = false;
-                                        Msg = r;
-                                        MessageBox.Show(v.Context, "Verify", r).DismissEvent += (s2, e2) =>
+                                        string r = HttpRequest.Verify(c.Field);
+                                        v.Post(() =>
                                         {
-                                            v.RequestFocus();
-                                        };
-                                    }
-                                    else
-                                    {
-                                        IsVerified = true;
-                                    }
+                                            if (!string.IsNullOrWhiteSpace(r))
+                                            {
+                                                IsVerified = false;
+                                                Msg = r;
+                                                MessageBox.Show(v.Context, "Verify", r).DismissEvent += (s2, e2) =>
+                                                {
+                                                    v.RequestFocus();
+                                                };
+                                            }
+                                            else
+                                            {
+                                                IsVerified = true;
+                                            }
+                                        });
+                                    });
                                     focus = false;
                                 }
                             }
@@ -95,20 +102,26 @@ namespace TalreVio.Control
                     //默认使用服务器验证
                     c.CheckedChange += (s, e) =>
                     {
-                        string r = HttpRequest.Verify(c.Field);
-                        if (!string.IsNullOrWhiteSpace(r))
+                        Common.ThreadPool(() =>
                         {
-                            IsVerified = false;
-                            Msg = r;
-                            MessageBox.Show(c.Context, "Verify", r).DismissEvent += (s2, e2) =>
+                            string r = HttpRequest.Verify(c.Field);
+                            c.Post(() =>
                             {
-                                c.RequestFocus();
-                            };
-                        }
-                        else
-                        {
-                            IsVerified = true;
-                        }
+                                if (!string.IsNullOrWhiteSpace(r))
+                                {
+                                    IsVerified = false;
+                                    Msg = r;
+                                    MessageBox.Show(c.Context, "Verify", r).DismissEvent += (s2, e2) =>
+                                    {
+                                        c.RequestFocus();
+                                    };
+                                }
+                                else
+                                {
+                                    IsVerified = true;
+                                }
+                            });
+                        });
                     };
                     break;
             }
