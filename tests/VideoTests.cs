@@ -87,5 +87,16 @@ namespace Tests
             Assert.Contains("TextView \"即時影像\"\n        iVideoView\n", form);
             Assert.Equal(new[] { "SurfaceView" }, Videos(form));
         }
+
+        [Fact]
+        public void J21_AnAddressThatCannotPlay_TheWaitEndsAndTheSpinnerGoes()
+        {
+            using var server = new ServerRun();
+            server.Sql("UPDATE ST1_CCTV SET GN_URL='cam.lobby/live' WHERE NO_CAM='CAM01'");
+            string form = server.Device(Manager + OpenCameras + "item listView1 0\nquit\n").After("item listView1");
+            Assert.DoesNotContain("!! ", form);
+            Assert.Contains("SurfaceView video=error cam.lobby/live\n", form);
+            Assert.DoesNotContain("ProgressBar", form);
+        }
     }
 }

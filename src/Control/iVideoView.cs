@@ -17,6 +17,7 @@ namespace TalreVio.Control
     class iVideoView : FrameLayout, iControl
     {
         public MediaPlayer MediaPlayer;
+        private LibVLCLibVLC _libVLC;
         private SurfaceView _sv;
         private ProgressBar _pb;
         public Action ClickAction;
@@ -165,8 +166,16 @@ namespace TalreVio.Control
                         arrayList.Add("--video-filter=transform");
                         arrayList.Add("--transform-type=90");
                     }
-                    var libVLC = new LibVLCLibVLC(Context, arrayList);
+                    // 重新播放前釋放上一個播放器與 LibVLC
+                    if (MediaPlayer != null)
+                    {
+                        MediaPlayer.VLCVout.DetachViews();
+                        MediaPlayer.Release();
+                        _libVLC.Release();
+                    }
+                    var libVLC = _libVLC = new LibVLCLibVLC(Context, arrayList);
                     MediaPlayer = new MediaPlayer(libVLC);
+                    var player = MediaPlayer;
 
                     var vout = MediaPlayer.VLCVout;
                     vout.SetVideoView(_sv);
@@ -178,13 +187,15 @@ namespace TalreVio.Control
                     MediaPlayer.Play();
                     Common.ThreadPool(() =>
                     {
-                        while (!MediaPlayer.IsPlaying)
+                        // 停止、結束或錯誤（位址無效、連不上）的播放器不會再播放，不再等待
+                        while (!player.IsPlaying && player.PlayerState < MediaLibVLC.State.Stopped)
                         {
                             Thread.Sleep(500);
                         }
                         h.Post(() =>
                         {
-                            _pb.Visibility = ViewStates.Gone;
+                            if (player == MediaPlayer)
+                                _pb.Visibility = ViewStates.Gone;
                         });
                     });
                 });

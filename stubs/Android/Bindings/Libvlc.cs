@@ -1,4 +1,5 @@
-// Stand-in for Org.Videolan.Libvlc (LibVLC Android binding): a player that keeps its media address and state; nothing is streamed.
+// Stand-in for Org.Videolan.Libvlc (LibVLC Android binding): a player that keeps its media address and state (an error
+// for an address without a scheme); nothing is streamed.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Android.Content;
@@ -29,6 +30,12 @@ namespace Org.Videolan.Libvlc
         }
 
         public Android.Net.Uri Uri { get; }
+
+        // Media.State: the player's states as getPlayerState() gives them
+        public static class State
+        {
+            public const int NothingSpecial = 0, Opening = 1, Playing = 3, Paused = 4, Stopped = 5, Ended = 6, Error = 7;
+        }
 
         public void Release()
         {
@@ -61,9 +68,23 @@ namespace Org.Videolan.Libvlc
         public IVLCVout VLCVout { get; }
         public MediaLibVLC Media { get; set; }
 
-        // stand-in only: "playing", "paused" or "stopped"
+        // stand-in only: "playing", "paused", "stopped" or "error"
         public string State { get { return state; } }
         public bool IsPlaying { get { return state == "playing"; } }
+
+        public int PlayerState
+        {
+            get
+            {
+                switch (state)
+                {
+                    case "playing": return MediaLibVLC.State.Playing;
+                    case "paused": return MediaLibVLC.State.Paused;
+                    case "error": return MediaLibVLC.State.Error;
+                    default: return MediaLibVLC.State.Stopped;
+                }
+            }
+        }
 
         // stand-in only: the player whose video goes to this view, or null
         public static MediaPlayer ForView(View view)
@@ -76,7 +97,8 @@ namespace Org.Videolan.Libvlc
         {
             if (Media != null)
             {
-                state = "playing";
+                // an address without a scheme names nothing LibVLC can open: it ends in error
+                state = string.IsNullOrEmpty(Media.Uri?.Scheme) ? "error" : "playing";
             }
         }
 
