@@ -462,6 +462,7 @@ namespace TalreVio.Control
 
                     handler.Post(() =>
                     {
+                        MessageBox.CloseProgress();
                         MessageBox.Show(this, string.Empty, result, (s, e) =>
                         {
                             MenuGrid.RequestRefresh = true;
@@ -469,7 +470,11 @@ namespace TalreVio.Control
                             Finish();
                         });
                     });
-                });
+                }, () => handler.Post(() =>
+                {
+                    MessageBox.CloseProgress();
+                    MessageBox.Show(this, string.Empty, GetString(Resource.String.flow_FailedToComplete));
+                }));
             }
             catch (Exception ex)
             {
@@ -477,10 +482,6 @@ namespace TalreVio.Control
                 MessageBox.Show(this, string.Empty, GetString(Resource.String.flow_FailedToComplete));
                 Console.WriteLine(ex.ToString());
                 WriteError(ex.ToString());
-            }
-            finally
-            {
-                MessageBox.CloseProgress();
             }
         }
 
