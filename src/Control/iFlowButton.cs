@@ -84,7 +84,7 @@ namespace TalreVio.Control
                         data.Add("NO_COMP", Common.UD.NO_COMP);
                         data.Add("CommentID", Value);
                         var list = JsonConvert.DeserializeObject<Dictionary<string, List<Dictionary<string, string>>>>(Flow("ReturnSeq", data));
-                        if (list.Count == 0)
+                        if (list.Count == 0 || list["Data"].Count == 0)
                         {
                             MessageBox.Show(Context, null, "沒有可以退回的步驟！");
                             return;
