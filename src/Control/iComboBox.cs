@@ -80,31 +80,33 @@ namespace TalreVio.Control
         {
             Common.ThreadPool(() =>
             {
+                // 在背景建好新清單（預設資料另外複製，空白列不加進共用的清單），回到主執行緒才換上
+                List<Dictionary<string, string>> rows;
                 if (Field.Datas != null)
                 {
-                    dt = Field.Datas;
+                    rows = new List<Dictionary<string, string>>(Field.Datas);
                 } else if (OffLine.Check)
                 {
-                    dt = OffLine.GetLocalDatas(Field.Parent.ProID + Field.PageID + Field.Field);
+                    rows = OffLine.GetLocalDatas(Field.Parent.ProID + Field.PageID + Field.Field);
                 }
                 else
                 {
-                    dt = DBHelper.GetDataList(ProgramSettings.FormatFieldSign(_fs.SqlScript, cd));
+                    rows = DBHelper.GetDataList(ProgramSettings.FormatFieldSign(_fs.SqlScript, cd));
                 }
-                ls = new List<string>();
-                if (dt.Count > 0)
+                var names = new List<string>();
+                if (rows.Count > 0)
                 {
                     Dictionary<string, string> d = new Dictionary<string, string>();
                     d.Add(_fs.ValueField, string.Empty);
                     d.Add(_fs.DisplayField, string.Empty);
-                    dt.Insert(0, d);
-                    foreach (Dictionary<string, string> r in dt)
+                    rows.Insert(0, d);
+                    foreach (Dictionary<string, string> r in rows)
                     {
-                        ls.Add((r[_fs.DisplayField]).ToString());
+                        names.Add((r[_fs.DisplayField]).ToString());
                     }
                 }
 
-                handler.Post(() => { this.Adapter = new ArrayAdapter(this.Context, Android.Resource.Layout.SimpleSpinnerItem, ls); Value = _Value; }); ;
+                handler.Post(() => { dt = rows; ls = names; this.Adapter = new ArrayAdapter(this.Context, Android.Resource.Layout.SimpleSpinnerItem, ls); Value = _Value; }); ;
             }, null);
         }
 
