@@ -75,7 +75,7 @@ namespace TalreVio.Control
 
         public void SetChangeBy(bool enable = true)
         {
-            _change = true;
+            _change = enable;
         }
 
         #endregion

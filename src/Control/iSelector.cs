@@ -91,7 +91,7 @@ namespace TalreVio.Control
 
         public void SetChangeBy(bool enable = true)
         {
-            _change = true;
+            _change = enable;
         }
 
         public void SetText()

@@ -88,7 +88,7 @@ namespace TalreVio.Control
 
         public void SetChangeBy(bool enable = true)
         {
-            _change = true;
+            _change = enable;
         }
         #endregion
         private bool _change = false;
