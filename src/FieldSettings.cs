@@ -322,7 +322,7 @@ namespace TalreVio
 
 		public string GetDefaultValue()
 		{
-			if (DefaultType == DefaultType.Sql)
+			if (DefaultType == DefaultType.Sql && !OffLine.Check)
 			{
 				return DBHelper.ExecuteScalar(ProgramSettings.FormatFieldSign(OriginalDefaultValue, Parent.GetFormDatas()));
 			}

@@ -74,6 +74,27 @@ namespace Tests
         }
 
         [Fact]
+        public void ASelectorPagesTheLocalCopy_TheNextPageFollowsTheRowsShown_ItsDependentTakesTheLocalDefault()
+        {
+            using var server = new ServerRun();
+            server.Sql("UPDATE Mobile_IntervalCheck SET YN_ACTIVE='N'");   // the home screen's 600 s poll keeps the device busy
+            server.Sql("WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i + 1 FROM n WHERE i < 10) "
+                + "INSERT INTO ST1_REPAIRTYPE (NO_TYPE, NM_TYPE) SELECT printf('X%02d', i), printf('類別%02d', i) FROM n");
+            server.Sql("UPDATE Mobile_FieldSettings SET ChangeBy='QT_COST' WHERE ProID='P_REPAIR' AND Field='NO_TYPE'");
+            server.Sql("UPDATE Mobile_FieldSettings SET DefaultType='Sql', DefaultValue='SELECT 100' WHERE ProID='P_REPAIR' AND Field='QT_COST'");
+            Assert.True(server.Device(SignInAndDownload + "net off\nquit\n", dir).ExitCode == 0);
+
+            // 14 types offline: the first 10, then the other 4 after them
+            var run = server.Device("wait 3000\ntap 報修單\ntap 新增\ntype 費用 5\ntap 類別\nscroll listView1\ntap 水電\nquit\n", dir);
+            Assert.Contains("- [10] 類別06\n", run.After("tap 類別"));
+            var more = run.After("scroll listView1");
+            Assert.Contains("- [10] 類別06\n", more);
+            Assert.Contains("- [14] 類別10\n", more);
+            // the type's dependent cost is reset to its default as downloaded
+            Assert.Contains("TextView \"費用\"\n        iNumberField \"100\"\n", run.After("tap 水電"));
+        }
+
+        [Fact]
         public void AQueuedCommandRunsAtTheNextSynchronisationOnly()
         {
             using var server = new ServerRun();

@@ -333,9 +333,9 @@ namespace TalreVio.Control
                         {
                             pageData = OffLine.GetLocalDatas(Field.Parent.ProID + Field.PageID + Field.Field);
                             pageData.RemoveRange(0, _pageIndex * _pageSize);
-                            if (_datas.Count > _pageSize)
+                            if (pageData.Count > _pageSize)
                             {
-                                _datas.RemoveRange(_pageSize, _datas.Count - _pageSize);
+                                pageData.RemoveRange(_pageSize, pageData.Count - _pageSize);
                             }
                             _pageIndex++;
                         }
