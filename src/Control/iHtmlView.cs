@@ -106,7 +106,7 @@ namespace TalreVio.Control
                 }
                 else
                 {
-                    LoadUrl(Value);
+                    LoadUrl(Value.ToLower().StartsWith("direct:") ? Value.Substring(7) : Value);
                 }
             }
             catch (Exception err)
