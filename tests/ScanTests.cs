@@ -95,6 +95,16 @@ namespace Tests
         }
 
         [Fact]
+        public void J12_ATypedCodeRunsItsCommandWhenTheFieldIsLeft()
+        {
+            using var server = new ServerRun();
+            server.Sql("UPDATE Mobile_FieldSettings SET FnType='Change' WHERE ProID='P_METER' AND Field='NO_QR'");
+            var run = server.Device(OpenMeters + "tap button3\ntype 錶號 WM-A-3F\ntype 本期度數 1400\nquit\n");
+            Assert.DoesNotContain("\"", Field(run.After("type 錶號"), "上期度數"));
+            Assert.Contains("iNumberField \"1310\"", Field(run.After("type 本期度數"), "上期度數"));
+        }
+
+        [Fact]
         public void J13_GpsPositionIntoMapField_AddressFromServer_LocationOffPromptsAndResumes_FullScreenMap()
         {
             using var server = new ServerRun();

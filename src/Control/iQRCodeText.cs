@@ -89,9 +89,9 @@ namespace TalreVio.Control
                         _changed = false;
                     }
                 };
-                this.FocusChange += (s, e) =>
+                et.FocusChange += (s, e) =>
                 {
-                    if (IsFocused || !_changed) return;
+                    if (et.IsFocused || !_changed) return;
                     Command.Event(_fs, null);
                     _changed = false;
                 };

@@ -304,7 +304,13 @@ namespace DeviceStandIn
             {
                 return "no edit box named " + Quote(name);
             }
-            if (t.ByText && Beside(t.View) is EditText field)
+            var beside = t.ByText ? Beside(t.View) : null;
+            if (beside != null && !(beside is EditText) && beside.Parent != t.View.Parent)
+            {
+                // a field made of views (a code with its scan button): its edit box
+                beside = FindView((View)beside.Parent, v => v is EditText) ?? beside;
+            }
+            if (beside is EditText field)
             {
                 t.View = field;
             }
