@@ -82,6 +82,7 @@ namespace TalreVio.Control
             : base(context)
         {
             this.Field = new FieldSettings();
+            Pos.Result = result;
             Init();
         }
 
