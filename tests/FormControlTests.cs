@@ -199,10 +199,12 @@ namespace Tests
         public void DependentFieldsRecompute_OnEachChange_AndReadOnlyFieldsTakeNoTyping()
         {
             using var server = new ServerRun();
+            // the tags depend on the type too
+            server.Sql("UPDATE Mobile_FieldSettings SET ChangeBy='QT_FEE,NO_SHELF,QT_AMT,GN_TAGS' WHERE ProID='P_PARCEL' AND Field='NO_TYPE'");
             var run = server.Device(Manager + OpenParcels + "tap button3\n" + PickTenant
                 + "tap 住戶\ntap B棟\ntap 王小華\ntap button2\ntype 件數 4\ntype 單件費 5\n"
                 + "tap 一般\ntap 儲位\nscroll listView1\ntap \"一般櫃 A11\"\ntap 儲位\nitem listView1 0\ntap 儲位\ntap \"一般櫃 A02\"\n"
-                + "tap 冷藏\ntype 代收金額 9\n"
+                + "tap 標記\ntap 易碎\ntap btnSubmit2\ntap 冷藏\ntype 代收金額 9\n"
                 + "type 收件人 王小華\ntap 已領取\ntap 確定\ntap 已領取\n"
                 + "back\ntap P20240603001\ntype 追蹤號 T9\nquit\n");
             Assert.True(run.ExitCode == 0, run.Report());
@@ -220,10 +222,12 @@ namespace Tests
             Assert.Equal("iSelector \"一般櫃 A11\"", Field(run.After("tap \"一般櫃 A11\""), "儲位"));
             Assert.Equal("iSelector", Field(run.After("item listView1 0"), "儲位"));
             Assert.Equal("iSelector \"一般櫃 A02\"", Field(run.After("tap \"一般櫃 A02\""), "儲位"));
-            // another type: its fee, and the shelf of the other type is cleared
+            // another type: its fee; the shelf of the other type and the tags are cleared
+            Assert.Equal("iMultiSelector \"易碎\"", Field(run.After("tap btnSubmit2"), "標記"));
             var chilled = run.After("tap 冷藏");
             Assert.Equal("iNumberField \"30\"", Field(chilled, "單件費"));
             Assert.Equal("iSelector", Field(chilled, "儲位"));
+            Assert.Equal("iMultiSelector", Field(chilled, "標記"));
             Assert.StartsWith("\"代收金額\" is read-only", run.After("type 代收金額"));
 
             var picked = run.After("tap 已領取", 0);

@@ -34,7 +34,11 @@ namespace TalreVio.Control
             set
             {
                 _Value = value;
-                if (string.IsNullOrEmpty(_Value)) return;
+                if (string.IsNullOrEmpty(_Value))
+                {
+                    Text = string.Empty;
+                    return;
+                }
                 if (Datas == null) BindDatas();
                 if (Datas == null) return;
 
