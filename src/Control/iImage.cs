@@ -84,9 +84,16 @@ namespace TalreVio.Control
         void ShowImageUrl(string url)
         {
             _Url = url;
-            Android.Graphics.Bitmap bmp = Common.GetImageBitmapFromUrl(url);
-            MediaHelper.SetImageBitmap(this, bmp);
-            ShowImage();
+            var _handle = new Handler();
+            Common.ThreadPool(() =>
+            {
+                Android.Graphics.Bitmap bmp = Common.GetImageBitmapFromUrl(url);
+                _handle.Post(() =>
+                {
+                    MediaHelper.SetImageBitmap(this, bmp);
+                    ShowImage();
+                });
+            });
         }
 
         void iImage_Click(object sender, EventArgs e)
