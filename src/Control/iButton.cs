@@ -44,7 +44,8 @@ namespace TalreVio.Control
                         this.SetBackgroundColor(Color.Orange);
                         break;
                     case MotionEventActions.Up:
-                        // Only Up restores the color; a Cancel gesture leaves the button orange.
+                    case MotionEventActions.Cancel:
+                        // Up, or a gesture cancelled (e.g. taken by a scrolling parent), restores the color.
                         this.SetBackgroundColor(Settings.BtnColor);
                         break;
                 }
