@@ -21,8 +21,8 @@ namespace TalreVio.Control
             get { return Text; }
             set
             {
-                _change = false;
                 Text = value;
+                _change = false;
             }
         }
 

@@ -21,8 +21,8 @@ namespace TalreVio.Control
             }
             set
             {
-                _change = false;
                 this.Text = value;
+                _change = false;
             }
         }
 
