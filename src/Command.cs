@@ -314,6 +314,7 @@ namespace TalreVio
                     {
                         System.Console.WriteLine("Command Event:" + value + " " + exp.ToString());
                         Common.WriteError("Command Event:" + value + " " + exp.ToString());
+                        value = string.Empty;
                     }
                     dic[field] = value;
                 }
