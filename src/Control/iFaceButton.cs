@@ -64,7 +64,7 @@ namespace TalreVio.Control
                 try
                 {
                     // Only the first row of the server reply is used; an empty list throws and is
-                    // caught below.
+                    // caught below, where the person is told.
                     Dictionary<string, string> _json = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Dictionary<string, string>>>(HttpRequest.RequestMobileAspx("FaceSql", new string[] { "type", "userdatas", "faceid", faceid }))[0];
 
                     // The "fields" command maps a field key on this page to a column in the reply;
@@ -90,6 +90,7 @@ namespace TalreVio.Control
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex.ToString());
+                    MessageBox.Show(Context, string.Empty, "沒有找到人臉數據,請重試!");
                 }
             },
             () => {
