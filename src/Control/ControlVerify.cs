@@ -58,7 +58,9 @@ namespace TalreVio.Control
                                 else
                                 {
 
-                                    //服务器验证在后台执行，结果回到主线程
+                                    //服务器验证在后台执行，结果回到主线程；回复之前不算通过，此时存档会被挡下（已有的错误讯息保留）
+                                    if (IsVerified) Msg = v.Context.GetString(Resource.String.waiting);
+                                    IsVerified = false;
                                     Common.ThreadPool(() =>
                                     {
                                         string r = HttpRequest.Verify(c.Field);
@@ -102,6 +104,8 @@ namespace TalreVio.Control
                     //默认使用服务器验证
                     c.CheckedChange += (s, e) =>
                     {
+                        if (IsVerified) Msg = c.Context.GetString(Resource.String.waiting);
+                        IsVerified = false;
                         Common.ThreadPool(() =>
                         {
                             string r = HttpRequest.Verify(c.Field);
