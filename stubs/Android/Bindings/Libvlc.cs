@@ -34,7 +34,7 @@ namespace Org.Videolan.Libvlc
         // Media.State: the player's states as getPlayerState() gives them
         public static class State
         {
-            public const int NothingSpecial = 0, Opening = 1, Playing = 3, Paused = 4, Stopped = 5, Ended = 6, Error = 7;
+            public const int Playing = 3, Paused = 4, Stopped = 5, Error = 7;
         }
 
         public void Release()

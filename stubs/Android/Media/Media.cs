@@ -23,9 +23,7 @@ namespace Android.Media
 
     public enum AudioUsageKind
     {
-        Unknown = 0,
         Media = 1,
-        Notification = 5,
     }
 
     public class AudioAttributes : Java.Lang.Object
@@ -55,14 +53,12 @@ namespace Android.Media
 
         public class LoadCompleteEventArgs : System.EventArgs
         {
-            public LoadCompleteEventArgs(int sampleId, int status)
+            public LoadCompleteEventArgs(int sampleId)
             {
                 SampleId = sampleId;
-                Status = status;
             }
 
             public int SampleId { get; }
-            public int Status { get; }
         }
 
         // raised on the main looper once a sound has loaded
@@ -84,7 +80,7 @@ namespace Android.Media
                 {
                     if (ok)
                         lock (sounds) loaded.Add(id);
-                    LoadComplete?.Invoke(this, new LoadCompleteEventArgs(id, ok ? 0 : 1));
+                    LoadComplete?.Invoke(this, new LoadCompleteEventArgs(id));
                 });
             }).Start();
             return id;

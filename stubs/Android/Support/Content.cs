@@ -46,11 +46,6 @@ namespace Android.Support.V4.Content
             lock (_Receivers) _Receivers.Add((receiver, filter));
         }
 
-        public void UnregisterReceiver(BroadcastReceiver receiver)
-        {
-            lock (_Receivers) _Receivers.RemoveAll(r => r.Receiver == receiver);
-        }
-
         public bool SendBroadcast(Intent intent)
         {
             Android.Host.Phone.Note("local broadcast", (intent.Action + " " + string.Join(" ", intent.ExtraMap.Select(kv => kv.Key + "=" + Intent.Show(kv.Value)))).Trim());
@@ -59,13 +54,7 @@ namespace Android.Support.V4.Content
                 targets = _Receivers.Where(r => intent.Action != null && r.Filter.HasAction(intent.Action)).Select(r => r.Receiver).ToList();
             foreach (var receiver in targets)
             {
-                Android.Host.Phone.Post(() =>
-                {
-                    bool still;
-                    lock (_Receivers) still = _Receivers.Any(r => r.Receiver == receiver);
-                    if (still)
-                        receiver.OnReceive(Android.App.Application.Context, intent);
-                });
+                Android.Host.Phone.Post(() => receiver.OnReceive(Android.App.Application.Context, intent));
             }
             return targets.Count > 0;
         }
