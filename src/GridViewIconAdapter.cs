@@ -202,8 +202,7 @@ namespace TalreVio
                             }
                             try
                             {    
-                                var sql1 = ProgramSettings.FormatFieldSign(item.Sql);
-                                string retCount=sql1.Trim().ToLower().StartsWith("http") ? HttpRequest.Request(sql1) : DBHelper.ExecuteScalar(sql1, item.ProID);
+                                string retCount = CountOf(item.Sql, item.ProID);
                                 int count = 0;
                                 int.TryParse(retCount, out count);
                                 item.Data["Count"] = count.ToString();                            
@@ -218,6 +217,13 @@ namespace TalreVio
                     });
             }
         }      
+
+        // A tile's count: a web address is asked over HTTP, anything else runs as SQL.
+        static string CountOf(string countSql, string proid)
+        {
+            var sql = ProgramSettings.FormatFieldSign(countSql);
+            return sql.Trim().ToLower().StartsWith("http") ? HttpRequest.Request(sql) : DBHelper.ExecuteScalar(sql, proid);
+        }
 
         public class Corner
         {
@@ -280,8 +286,7 @@ namespace TalreVio
                     var countSql = dt1["CountSql"];
                     Common.ThreadPool(() =>
                     {
-                        var sql1 = ProgramSettings.FormatFieldSign(countSql);
-                        var retCount = sql1.Trim().ToLower().StartsWith("http") ? HttpRequest.Request(sql1) : DBHelper.ExecuteScalar(sql1, dt1["MenuID"]);
+                        var retCount = CountOf(countSql, dt1["MenuID"]);
                         int count = 0;
                         int.TryParse(retCount, out count);
                         dt1["Count"] = count.ToString();
